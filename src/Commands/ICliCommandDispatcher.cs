@@ -1,0 +1,8 @@
+namespace GhostlyShare.Cli.Commands;
+
+public interface ICliCommandDispatcher
+{
+    Task<int> RunAsync(
+        IReadOnlyList<string> arguments,
+        CancellationToken cancellationToken = default);
+}

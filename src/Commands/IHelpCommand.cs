@@ -1,0 +1,8 @@
+using GhostlyShare.Cli.Parsing;
+
+namespace GhostlyShare.Cli.Commands;
+
+public interface IHelpCommand
+{
+    int Run(HelpInvocation invocation);
+}

@@ -1,0 +1,6 @@
+namespace GhostlyShare.Cli.Infrastructure;
+
+public interface IConsoleKeyReader
+{
+    ConsoleKeyInfo ReadKey(bool intercept);
+}

@@ -1,0 +1,6 @@
+namespace GhostlyShare.Cli.Infrastructure;
+
+public interface IEnvironmentReader
+{
+    string? GetEnvironmentVariable(string name);
+}

@@ -1,0 +1,8 @@
+namespace GhostlyShare.Cli.Infrastructure;
+
+public interface ISecretReader
+{
+    Task<string?> ReadSecretAsync(
+        string prompt,
+        CancellationToken cancellationToken = default);
+}

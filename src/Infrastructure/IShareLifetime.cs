@@ -1,0 +1,6 @@
+namespace GhostlyShare.Cli.Infrastructure;
+
+public interface IShareLifetime
+{
+    Task WaitForStopAsync(CancellationToken cancellationToken);
+}

@@ -1,0 +1,9 @@
+namespace GhostlyShare.Cli.Parsing;
+
+public enum CloudflareCommand
+{
+    Help,
+    Login,
+    Status,
+    Logout
+}

@@ -1,0 +1,6 @@
+namespace GhostlyShare.Cli.Parsing;
+
+public interface ICliParser
+{
+    CliInvocation Parse(IReadOnlyList<string> arguments);
+}

@@ -1,0 +1,6 @@
+namespace GhostlyShare.Cli.Services;
+
+public interface IJsonLineWriter
+{
+    void Write(object value);
+}

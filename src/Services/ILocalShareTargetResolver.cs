@@ -1,0 +1,8 @@
+namespace GhostlyShare.Cli.Services;
+
+public interface ILocalShareTargetResolver
+{
+    Task<LocalShareTarget> ResolveAsync(
+        string target,
+        CancellationToken cancellationToken = default);
+}
