@@ -1,0 +1,9 @@
+namespace GhostlyShare.Cli.Infrastructure;
+
+public sealed class AssemblyVersionProvider : IVersionProvider
+{
+    public string GetVersion()
+    {
+        return typeof(AssemblyVersionProvider).Assembly.GetName().Version!.ToString(3);
+    }
+}

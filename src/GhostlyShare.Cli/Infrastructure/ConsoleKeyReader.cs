@@ -1,0 +1,9 @@
+namespace GhostlyShare.Cli.Infrastructure;
+
+public sealed class ConsoleKeyReader : IConsoleKeyReader
+{
+    public ConsoleKeyInfo ReadKey(bool intercept)
+    {
+        return Console.ReadKey(intercept);
+    }
+}

@@ -1,0 +1,9 @@
+namespace GhostlyShare.Cli.Infrastructure;
+
+public sealed class EnvironmentReader : IEnvironmentReader
+{
+    public string? GetEnvironmentVariable(string name)
+    {
+        return Environment.GetEnvironmentVariable(name);
+    }
+}

@@ -1,0 +1,65 @@
+using System.Text.RegularExpressions;
+using GhostlyShare.Cli.Exceptions;
+
+namespace GhostlyShare.Cli.Parsing;
+
+public sealed class CliParser : ICliParser
+{
+    public CliInvocation Parse(IReadOnlyList<string> arguments)
+    {
+        var rest = arguments.Skip(1).ToList();
+        return (arguments.FirstOrDefault(), rest) switch
+        {
+            (null or "help" or "--help" or "-h", []) => new HelpInvocation(),
+            ("version" or "--version", []) => new VersionInvocation(),
+            ("scan", [] or ["--json"]) => new ScanInvocation(rest.Count == 1),
+            ("doctor", []) => new DoctorInvocation(),
+            ("cloudflare", [] or ["help"]) => new CloudflareInvocation(CloudflareCommand.Help),
+            ("cloudflare", ["login"]) => new CloudflareInvocation(CloudflareCommand.Login),
+            ("cloudflare", ["status"]) => new CloudflareInvocation(CloudflareCommand.Status),
+            ("cloudflare", ["logout"]) => new CloudflareInvocation(CloudflareCommand.Logout),
+            ("share", _) => ParseShare(rest),
+            _ => throw new CliUsageException($"Unknown command '{string.Join(' ', arguments)}'.")
+        };
+    }
+
+    private static ShareInvocation ParseShare(List<string> words)
+    {
+        var invocation = new ShareInvocation();
+        for (var i = 0; i < words.Count; i++)
+        {
+            var word = words[i];
+            string Value() => ++i < words.Count ? words[i] : throw new CliUsageException($"Missing value for {word}.");
+            invocation = word switch
+            {
+                "--json" => invocation with { Json = true },
+                "--url-only" => invocation with { UrlOnly = true },
+                "--password" => invocation with { PasswordPrompt = true },
+                "--password-env" => invocation with { PasswordEnvironmentVariable = Value() },
+                "--password-attempts" => invocation with { PasswordAttempts = ParseCount(word, Value()) },
+                "--password-session-minutes" => invocation with { PasswordSessionMinutes = ParseCount(word, Value()) },
+                "--expires" => invocation with { ExpirationPolicy = ParseDuration(Value()) },
+                "--hostname" => invocation with { CustomHostname = Value() },
+                _ when !word.StartsWith('-') && invocation.Target == "" => invocation with { Target = word },
+                _ => throw new CliUsageException($"Unexpected argument '{word}' for 'share'.")
+            };
+        }
+
+        return invocation.Target != "" ? invocation : throw new CliUsageException("Missing target for 'share'.");
+    }
+
+    private static int ParseCount(string option, string value)
+    {
+        return int.TryParse(value, out var count) && count >= 1
+            ? count
+            : throw new CliUsageException($"{option} needs a whole number of at least 1, not '{value}'.");
+    }
+
+    private static TimeSpan ParseDuration(string value)
+    {
+        var match = Regex.Match(value, "^([1-9][0-9]{0,5})([smhd])$");
+        return match.Success
+            ? TimeSpan.FromSeconds(int.Parse(match.Groups[1].Value) * match.Groups[2].Value switch { "s" => 1, "m" => 60, "h" => 3600, _ => 86400L })
+            : throw new CliUsageException($"--expires needs a duration such as 90s, 30m, 2h or 1d, not '{value}'.");
+    }
+}

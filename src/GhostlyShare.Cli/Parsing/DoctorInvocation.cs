@@ -1,0 +1,3 @@
+namespace GhostlyShare.Cli.Parsing;
+
+public sealed record DoctorInvocation : CliInvocation;

@@ -1,0 +1,11 @@
+using GhostlyShare.Core.Models.Discovery;
+
+namespace GhostlyShare.Cli.Services;
+
+public sealed record LocalShareTarget(int Port, string OriginUrl, bool AllowInvalidOriginCertificate, string? Fingerprint, string AppName)
+{
+    public LocalApp ToLocalApp()
+    {
+        return new LocalApp(Port, OriginUrl, AppName, Fingerprint);
+    }
+}

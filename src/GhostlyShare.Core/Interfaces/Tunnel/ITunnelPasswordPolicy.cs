@@ -1,0 +1,8 @@
+using GhostlyShare.Core.Models.Tunnel;
+
+namespace GhostlyShare.Core.Interfaces.Tunnel;
+
+public interface ITunnelPasswordPolicy
+{
+    TunnelPasswordValidationResult Validate(string? password);
+}

@@ -1,0 +1,8 @@
+using GhostlyShare.Core.Models.Tunnel;
+
+namespace GhostlyShare.Core.Interfaces.Tunnel;
+
+public interface ITunnelPasswordProtectionService
+{
+    TunnelPasswordProtection Create(string password, int maxAttempts, TimeSpan sessionDuration);
+}

@@ -1,0 +1,10 @@
+using GhostlyShare.Core.Models.Tunnel;
+
+namespace GhostlyShare.Core.Interfaces.Tunnel;
+
+public interface ITunnelService
+{
+    Task<TunnelResult> StartAsync(TunnelRequest request);
+
+    Task StopAllAsync();
+}

@@ -1,0 +1,3 @@
+namespace GhostlyShare.Core.Models.Tunnel;
+
+public sealed record TunnelResult(string PublicUrl);

@@ -1,0 +1,45 @@
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Text.RegularExpressions;
+using GhostlyShare.Core.Interfaces.Discovery;
+using GhostlyShare.Core.Models.Discovery;
+
+namespace GhostlyShare.Core.Services.Discovery;
+
+public sealed class LocalAppScanner : ILocalAppScanner
+{
+    private readonly HttpClient _httpClient = new(new SocketsHttpHandler
+    {
+        SslOptions = { RemoteCertificateValidationCallback = delegate { return true; } }
+    })
+    {
+        Timeout = TimeSpan.FromSeconds(2)
+    };
+
+    public async Task<LocalApp?> ProbeAsync(Uri url, CancellationToken cancellationToken = default)
+    {
+        try
+        {
+            using var response = await _httpClient.GetAsync(url, cancellationToken).ConfigureAwait(false);
+            var page = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
+            var title = Regex.Match(page, "<title[^>]*>([^<]*)", RegexOptions.IgnoreCase).Groups[1].Value.Trim();
+            var server = response.Headers.Server.ToString();
+            return new LocalApp(
+                url.Port,
+                url.GetLeftPart(UriPartial.Authority),
+                title != "" ? WebUtility.HtmlDecode(title) : $"localhost:{url.Port}",
+                server != "" ? server : null);
+        }
+        catch (Exception exception) when (exception is HttpRequestException or TaskCanceledException)
+        {
+            return null;
+        }
+    }
+
+    public async Task<IReadOnlyList<LocalApp>> ScanAsync(CancellationToken cancellationToken = default)
+    {
+        var ports = IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Select(listener => listener.Port).Distinct().Order();
+        var apps = await Task.WhenAll(ports.Select(port => ProbeAsync(new Uri($"http://localhost:{port}"), cancellationToken))).ConfigureAwait(false);
+        return apps.OfType<LocalApp>().ToList();
+    }
+}

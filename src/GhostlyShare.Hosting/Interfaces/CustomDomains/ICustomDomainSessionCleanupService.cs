@@ -1,0 +1,6 @@
+namespace GhostlyShare.Hosting.Interfaces.CustomDomains;
+
+public interface ICustomDomainSessionCleanupService
+{
+    Task CleanupAllAsync(CancellationToken cancellationToken);
+}

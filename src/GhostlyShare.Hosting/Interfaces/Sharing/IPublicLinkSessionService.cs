@@ -1,0 +1,10 @@
+using GhostlyShare.Core.Models.Tunnel;
+
+namespace GhostlyShare.Hosting.Interfaces.Sharing;
+
+public interface IPublicLinkSessionService
+{
+    Task<TunnelResult> StartAsync(TunnelRequest request);
+
+    Task DeactivateAsync(int port);
+}

@@ -1,0 +1,8 @@
+namespace GhostlyShare.Hosting.Models.CustomDomains;
+
+public enum CustomDomainHostnameCheckStatus
+{
+    Available,
+    AlreadyExists,
+    Taken
+}

@@ -1,0 +1,130 @@
+using System.Diagnostics;
+using System.Security.Cryptography;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using GhostlyShare.Core.Models.Tunnel;
+using GhostlyShare.Core.Services.Tunnel;
+using GhostlyShare.Hosting.Interfaces.CustomDomains;
+using GhostlyShare.Hosting.Models.CustomDomains;
+using GhostlyShare.Hosting.Services.Sharing;
+
+namespace GhostlyShare.Hosting.Services.CustomDomains;
+
+public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICustomDomainSessionCleanupService
+{
+    private readonly string _tokenPath = Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ghostly-share", "cloudflare-token");
+    private readonly HttpClient _httpClient = new()
+    {
+        BaseAddress = new(Environment.GetEnvironmentVariable("GHOSTLY_SHARE_CLOUDFLARE_API_URL") ?? "https://api.cloudflare.com/client/v4/")
+    };
+    private readonly List<string> _createdPaths = [];
+    private Process? _process;
+    private PasswordGate? _gate;
+
+    public Task<bool> HasSavedCredentialAsync(CancellationToken cancellationToken)
+    {
+        return Task.FromResult(File.Exists(_tokenPath));
+    }
+
+    public async Task SaveCredentialAsync(string token, CancellationToken cancellationToken)
+    {
+        await SendAsync("GET", "user/tokens/verify", null, cancellationToken, token).ConfigureAwait(false);
+        Directory.CreateDirectory(Path.GetDirectoryName(_tokenPath)!);
+        File.WriteAllText(_tokenPath, token);
+        if (!OperatingSystem.IsWindows())
+        {
+            File.SetUnixFileMode(_tokenPath, UnixFileMode.UserRead | UnixFileMode.UserWrite);
+        }
+    }
+
+    public Task DeleteCredentialAsync(CancellationToken cancellationToken)
+    {
+        File.Delete(_tokenPath);
+        return Task.CompletedTask;
+    }
+
+    public async Task<IReadOnlyList<CustomDomainZone>> GetZonesAsync(CancellationToken cancellationToken)
+    {
+        var zones = await SendAsync("GET", "zones", null, cancellationToken).ConfigureAwait(false);
+        return zones.AsArray().Select(zone => new CustomDomainZone($"{zone!["id"]}", $"{zone["name"]}", $"{zone["account"]!["id"]}")).ToList();
+    }
+
+    public async Task<CustomDomainHostnameCheck> CheckHostnameAsync(CustomDomainZone zone, string hostnameLabel, CancellationToken cancellationToken)
+    {
+        var fullHostname = hostnameLabel == "" ? zone.Name : $"{hostnameLabel}.{zone.Name}";
+        var record = await FindRecordAsync(zone, fullHostname, cancellationToken).ConfigureAwait(false);
+        var status = record is null ? CustomDomainHostnameCheckStatus.Available
+            : $"{record["type"]}" == "CNAME" && $"{record["content"]}".EndsWith(".cfargotunnel.com") ? CustomDomainHostnameCheckStatus.AlreadyExists
+            : CustomDomainHostnameCheckStatus.Taken;
+        var message = status == CustomDomainHostnameCheckStatus.Taken
+            ? $"'{fullHostname}' is taken by a DNS record of type {record!["type"]}; choose another hostname."
+            : null;
+        return new CustomDomainHostnameCheck(status, hostnameLabel, fullHostname, message);
+    }
+
+    public async Task<TunnelResult> PublishAsync(CustomDomainPublishSelection selection, CancellationToken cancellationToken)
+    {
+        TunnelRequest request = selection.Request;
+        if (request.PasswordProtection.IsEnabled)
+        {
+            _gate = await PasswordGate.StartAsync(request).ConfigureAwait(false);
+            request = request with { OriginUrl = _gate.Url };
+        }
+
+        var tunnels = $"accounts/{selection.Zone.AccountId}/cfd_tunnel";
+        var secret = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
+        var tunnel = new { name = $"ghostly-share-{selection.Request.StableKey}", tunnel_secret = secret, config_src = "local" };
+        var tunnelId = $"{(await SendAsync("POST", tunnels, tunnel, cancellationToken).ConfigureAwait(false))["id"]}";
+        _createdPaths.Add($"{tunnels}/{tunnelId}");
+
+        var token = JsonSerializer.SerializeToUtf8Bytes(new { a = selection.Zone.AccountId, t = tunnelId, s = secret });
+        _process = CloudflaredProcess.StartTunnel(request, "run", "--token", Convert.ToBase64String(token));
+        await CloudflaredProcess.WaitForOutputAsync(_process, "Registered tunnel connection", cancellationToken).ConfigureAwait(false);
+
+        var records = $"zones/{selection.Zone.Id}/dns_records";
+        var existing = await FindRecordAsync(selection.Zone, selection.FullHostname, cancellationToken).ConfigureAwait(false);
+        var record = await SendAsync(
+            existing is null ? "POST" : "PUT",
+            existing is null ? records : $"{records}/{existing["id"]}",
+            new { type = "CNAME", name = selection.FullHostname, content = $"{tunnelId}.cfargotunnel.com", proxied = true },
+            cancellationToken).ConfigureAwait(false);
+        _createdPaths.Insert(0, $"{records}/{record["id"]}");
+        return new TunnelResult($"https://{selection.FullHostname}");
+    }
+
+    public async Task CleanupAllAsync(CancellationToken cancellationToken)
+    {
+        if (_process is not null)
+        {
+            await CloudflaredProcess.StopAsync(_process).ConfigureAwait(false);
+        }
+
+        foreach (var path in _createdPaths)
+        {
+            await SendAsync("DELETE", path, null, cancellationToken).ConfigureAwait(false);
+        }
+
+        if (_gate is not null)
+        {
+            await _gate.DisposeAsync().ConfigureAwait(false);
+        }
+    }
+
+    private async Task<JsonNode?> FindRecordAsync(CustomDomainZone zone, string fullHostname, CancellationToken cancellationToken)
+    {
+        var records = await SendAsync("GET", $"zones/{zone.Id}/dns_records?name={fullHostname}", null, cancellationToken).ConfigureAwait(false);
+        return records.AsArray().FirstOrDefault();
+    }
+
+    private async Task<JsonNode> SendAsync(string method, string path, object? body, CancellationToken cancellationToken, string? token = null)
+    {
+        using var request = new HttpRequestMessage(new HttpMethod(method), path);
+        request.Headers.Authorization = new("Bearer", token ?? File.ReadAllText(_tokenPath));
+        request.Content = body is null ? null : new StringContent(JsonSerializer.Serialize(body), null, "application/json");
+        using var response = await _httpClient.SendAsync(request, cancellationToken).ConfigureAwait(false);
+        var answer = JsonNode.Parse(await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false))!;
+        var errors = answer["errors"]!.AsArray().Select(error => error!["message"]);
+        return (bool)answer["success"]! ? answer["result"]! : throw new InvalidOperationException($"Cloudflare refused {method} {path}: {string.Join("; ", errors)}");
+    }
+}

@@ -1,0 +1,52 @@
+using GhostlyShare.Hosting.Interfaces.Sharing;
+
+namespace GhostlyShare.Hosting.Services.Sharing;
+
+public sealed class PublicLinkHealthMonitor(TimeSpan? interval = null) : IPublicLinkHealthMonitor
+{
+    private readonly HttpClient _httpClient = new() { Timeout = TimeSpan.FromSeconds(10) };
+    private readonly CancellationTokenSource _stopping = new();
+
+    public void Start(PublicLinkHealthMonitorRequest request)
+    {
+        _ = MonitorAsync(request, _stopping.Token);
+    }
+
+    public void Stop()
+    {
+        _stopping.Cancel();
+    }
+
+    public void Dispose()
+    {
+        Stop();
+        _httpClient.Dispose();
+    }
+
+    private async Task MonitorAsync(PublicLinkHealthMonitorRequest request, CancellationToken cancellationToken)
+    {
+        var answeredHealthy = false;
+        var failures = 0;
+        while (!answeredHealthy || failures < 3)
+        {
+            await Task.Delay(interval ?? TimeSpan.FromSeconds(10), cancellationToken).ConfigureAwait(false);
+            string? failure;
+            try
+            {
+                using var response = await _httpClient.GetAsync(request.PublicUrl, cancellationToken).ConfigureAwait(false);
+                failure = (int)response.StatusCode < 500 ? null : $"HTTP {(int)response.StatusCode}";
+            }
+            catch (Exception exception) when (exception is HttpRequestException or TaskCanceledException && !cancellationToken.IsCancellationRequested)
+            {
+                failure = exception.Message;
+            }
+
+            answeredHealthy |= failure is null;
+            failures = failure is null ? 0 : failures + 1;
+            if (answeredHealthy && failures == 3)
+            {
+                request.PublicLinkUnavailable(request.PublicUrl, failure!);
+            }
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using GhostlyShare.Core.Interfaces.Tunnel;
+using GhostlyShare.Core.Models.Tunnel;
+using GhostlyShare.Hosting.Interfaces.Sharing;
+
+namespace GhostlyShare.Hosting.Services.Sharing;
+
+public sealed class PublicLinkSessionService(ITunnelService tunnelService) : IPublicLinkSessionService
+{
+    private readonly Dictionary<int, PasswordGate> _gates = [];
+
+    public async Task<TunnelResult> StartAsync(TunnelRequest request)
+    {
+        if (request.PasswordProtection.IsEnabled)
+        {
+            var gate = _gates[request.Port] = await PasswordGate.StartAsync(request).ConfigureAwait(false);
+            request = request with { OriginUrl = gate.Url };
+        }
+
+        return await tunnelService.StartAsync(request).ConfigureAwait(false);
+    }
+
+    public async Task DeactivateAsync(int port)
+    {
+        if (_gates.Remove(port, out var gate))
+        {
+            await gate.DisposeAsync().ConfigureAwait(false);
+        }
+    }
+}
