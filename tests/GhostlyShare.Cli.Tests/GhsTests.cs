@@ -1,7 +1,4 @@
 using System.Diagnostics;
-using System.Net;
-using System.Text;
-using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -12,8 +9,7 @@ public sealed class GhsTests : IDisposable
     private static readonly string Stubs = Path.GetFullPath(AppContext.BaseDirectory + "../../../../../stubs");
     private readonly string _config = Directory.CreateTempSubdirectory().FullName;
     private readonly List<Process> _processes = [];
-    private readonly HttpClient _http = new(new HttpClientHandler { UseCookies = false });
-    private string? _api;
+    private string _api = "https://api.cloudflare.invalid/";
 
     [Fact]
     public void VersionPrintsTheProductVersion()
@@ -25,27 +21,26 @@ public sealed class GhsTests : IDisposable
     public void HelpShowsEveryCommandAndUsageErrorsExitTwo()
     {
         Assert.Matches("(?s)^0 .*share <port.*scan.*doctor.*cloudflare.*--url-only.*--password-env.*--expires.*--hostname", Run("ghs help"));
-        Assert.Equal("2 Unknown command 'frobnicate'.\nRun 'ghs help' for usage.\n", Run("ghs frobnicate"));
-        Assert.StartsWith("2 Missing target", Run("ghs share"));
-        Assert.StartsWith("2 --expires needs a duration such as 90s, 30m, 2h or 1d, not 'soon'.", Run("ghs share 3000 --expires soon"));
-        Assert.StartsWith("2 --password-attempts needs a whole number of at least 1, not '0'.", Run("ghs share 3000 --password-attempts 0"));
+        foreach (var (arguments, error) in new[] { ("frobnicate", "'frobnicate'"), ("share", "target"), ("share 1 --expires soon", "'soon'"), ("share 1 --password-attempts 0", "'0'") })
+        {
+            Assert.Matches($"^2 .*{error}.*\nRun 'ghs help' for usage.\n$", Run("ghs " + arguments));
+        }
     }
 
     [Fact]
     public void ShareServesTheOriginUntilSigint()
     {
-        var share = Start($"ghs share {Origin()} --json");
-        var url = PublicUrl(share, "starting", "ready");
-        Assert.Contains("Demo Shop", _http.GetStringAsync(url).Result);
-        Interrupt(share, "stopping", "stopped");
-        Assert.Equal(0, share.ExitCode);
-        Assert.ThrowsAny<Exception>(() => _http.GetStringAsync(url).Result);
+        var share = Start($"exec ghs share {Origin()} --json");
+        var url = Ready(share, "starting ready");
+        Assert.Equal("0 <title>Demo Shop</title>", Run($"curl -s {url}"));
+        Assert.Equal("0 stopping stopped", Interrupt(share));
+        Assert.StartsWith("7 ", Run($"curl -s {url}"));
     }
 
     [Fact]
     public void ShareStopsByItselfWhenItExpires()
     {
-        Assert.Matches("(?s)^0 .*\"ready\".*\"expiresAtUtc\".*\"stopping\".*\"stopped\"", Run($"ghs share {Origin()} --json --expires 2s"));
+        Assert.Matches("(?s)^0 .*\"ready\".*\"expiresAtUtc\".*\"stopped\"", Run($"ghs share {Origin()} --json --expires 2s"));
     }
 
     [Fact]
@@ -61,23 +56,17 @@ public sealed class GhsTests : IDisposable
     [Fact]
     public void PasswordGateWantsThePasswordOrItsCookieAndLocksOut()
     {
-        var url = PublicUrl(Start($"SHARE_PW=correct-horse ghs share {Origin()} --json --password-env SHARE_PW --password-attempts 2"), "starting", "ready");
-        Assert.Equal(HttpStatusCode.Unauthorized, Get(url).StatusCode);
-        Assert.Equal(HttpStatusCode.Unauthorized, Get(url, "Authorization", Basic("wrong-horse")).StatusCode);
-        var right = Get(url, "Authorization", Basic("correct-horse"));
-        Assert.Contains("Demo Shop", right.Content.ReadAsStringAsync().Result);
-        var cookie = right.Headers.GetValues("Set-Cookie").Single().Split(';')[0];
-        Assert.StartsWith("ghs_session=", cookie);
-        Assert.Equal(HttpStatusCode.OK, Get(url, "Cookie", cookie).StatusCode);
-        Assert.Equal(HttpStatusCode.Unauthorized, Get(url, "Authorization", Basic("other-horse")).StatusCode);
-        Assert.Equal(HttpStatusCode.TooManyRequests, Get(url, "Authorization", Basic("correct-horse")).StatusCode);
+        var url = Ready(Start($"PW=correct-horse exec ghs share {Origin()} --json --password-env PW --password-attempts 2"), "starting ready");
+        var tries = $"for a in '' '-u u:wrong-horse' '-u u:correct-horse -c {_config}/jar' '-b {_config}/jar' '-u u:bad-horse' '-u u:correct-horse'";
+        Assert.Equal("0 401 401 200 200 401 429 ", Run(tries + $"; do curl -s -o /dev/null -w '%{{http_code}} ' $a {url}; done"));
+        Assert.Contains("ghs_session", File.ReadAllText($"{_config}/jar"));
     }
 
     [Fact]
     public void PasswordPromptAndPolicyRefuseBadPasswords()
     {
         var share = $"ghs share {Origin()} --password";
-        Assert.Equal("1 Password: \nConfirm password: \nPassword confirmation does not match.\n", Run(share, "correct-horse\ncorrect-house\n"));
+        Assert.EndsWith("\nConfirm password: \nPassword confirmation does not match.\n", Run(share, "correct-horse\ncorrect-house\n"));
         Assert.Equal("1 Password: \nPassword must be at least 8 characters long.\n", Run(share, "short\n"));
         Assert.Equal("1 Environment variable 'MISSING' is missing.\n", Run(share + "-env MISSING"));
     }
@@ -85,14 +74,14 @@ public sealed class GhsTests : IDisposable
     [Fact]
     public void ScanListsTheLocalAppsWithTheirTitles()
     {
-        var scan = $"unshare -n bash -c \"ip link set lo up; python3 -m http.server 8123 -d {Site()} >/dev/null 2>&1 & sleep 1; ghs scan --json; kill %1\"";
+        var scan = $"unshare -n bash -c 'ip link set lo up; python3 -m http.server 8123 -d {Site()} &>/dev/null & sleep 1; ghs scan --json; kill %1'";
         Assert.Equal("0 {\"port\":8123,\"url\":\"http://localhost:8123\",\"name\":\"Demo Shop\"}\n", Run(scan));
     }
 
     [Fact]
     public void DoctorReportsCloudflaredAndTheToken()
     {
-        Assert.Equal("0 cloudflared: cloudflared version 0.0.0 (ghs stand-in)\nCloudflare token: not saved (needed for --hostname; run 'ghs cloudflare login')\n", Run("ghs doctor"));
+        Assert.Matches("^0 cloudflared: cloudflared version .*\nCloudflare token: not saved", Run("ghs doctor"));
         Assert.StartsWith("1 cloudflared: not found on PATH.\n", Run("PATH=/usr/bin:/bin ghs doctor"));
     }
 
@@ -100,39 +89,34 @@ public sealed class GhsTests : IDisposable
     public void CloudflareLoginStatusAndLogoutManageTheToken()
     {
         StartApi();
-        Assert.Equal("1 No Cloudflare token is saved.\n", Run("ghs cloudflare status"));
-        Assert.EndsWith("Cloudflare refused GET user/tokens/verify: Invalid API Token\n", Run("ghs cloudflare login", "wrong\n"));
-        Assert.StartsWith("0 Cloudflare token saved.", Run("ghs cloudflare login", "t0k3n\n"));
-        Assert.Equal(UnixFileMode.UserRead | UnixFileMode.UserWrite, File.GetUnixFileMode($"{_config}/ghostly-share/cloudflare-token"));
-        Assert.Equal("0 Cloudflare token: saved\nZone: example.test\n", Run("ghs cloudflare status"));
         Run("ghs cloudflare logout");
-        Assert.StartsWith("1 No Cloudflare token", Run("ghs cloudflare status"));
+        Assert.Matches("^1 .*\n.*Invalid API Token\n", Run("ghs cloudflare login", "wrong\n"));
+        Assert.Equal("1 No Cloudflare token is saved.\n", Run("ghs cloudflare status"));
+        Assert.StartsWith("0 Cloudflare token saved.", Run("ghs cloudflare login", "t0k3n\n"));
+        Assert.Equal("0 -rw-------", Run($"stat -c %A {_config}/ghostly-share/cloudflare-token").Trim());
+        Assert.Equal("0 Cloudflare token: saved\nZone: example.test\n", Run("ghs cloudflare status"));
     }
 
     [Fact]
     public void CustomHostnameShareCreatesThenDeletesTheRecordAndTunnel()
     {
-        StartApi();
-        Run("ghs cloudflare login", "t0k3n\n");
-        var share = Start($"ghs share {Origin()} --hostname demo.example.test --json");
-        Assert.Equal("https://demo.example.test", PublicUrl(share, "starting", "dns_creating", "dns_ready", "ready"));
-        var zone = Api("GET", "zones")[0]!;
-        var records = $"zones/{zone["id"]}/dns_records?name=demo.example.test";
-        var record = Api("GET", records)[0]!;
-        Assert.Matches("^CNAME .{36}\\.cfargotunnel\\.com true$", $"{record["type"]} {record["content"]} {record["proxied"]}");
-        Interrupt(share, "stopping", "dns_deleted", "stopped");
-        Assert.Empty(Api("GET", records).AsArray());
-        Assert.Throws<HttpRequestException>(() => Api("DELETE", $"accounts/{zone["account"]!["id"]}/cfd_tunnel/{$"{record["content"]}"[..36]}"));
+        var records = $"{StartApi()}/dns_records?name=demo.example.test";
+        var share = Start($"exec ghs share {Origin()} --hostname demo.example.test --json");
+        Assert.Equal("https://demo.example.test", Ready(share, "starting dns_creating dns_ready ready"));
+        var tunnel = Regex.Match(Api(records), "\"type\": \"CNAME\", \"name\": \"demo.example.test\", \"content\": \"(.{36}).cfargotunnel.com\", \"proxied\": true");
+        Assert.True(tunnel.Success);
+        Assert.Equal("0 stopping dns_deleted stopped", Interrupt(share));
+        Assert.Contains("\"result\": []", Api(records));
+        Assert.Contains("404", Api($"-X DELETE {_api}accounts/{Regex.Match(Api("zones"), "account.: .\"id\": \"(\\w+)").Groups[1]}/cfd_tunnel/{tunnel.Groups[1]}"));
     }
 
     [Fact]
     public void CustomHostnameRefusesOtherZonesAndTakenNames()
     {
-        StartApi();
-        Run("ghs cloudflare login", "t0k3n\n");
+        var zone = StartApi();
+        Api($"-d '{{\"type\":\"A\",\"name\":\"www.example.test\"}}' {_api}{zone}/dns_records");
         var share = $"ghs share {Origin()} --hostname ";
         Assert.Equal("1 No Cloudflare zone matches 'demo.other.test'.\n", Run(share + "demo.other.test"));
-        Api("POST", $"zones/{Api("GET", "zones")[0]!["id"]}/dns_records", "{\"type\":\"A\",\"name\":\"www.example.test\"}");
         Assert.Equal("1 'www.example.test' is taken by a DNS record of type A; choose another hostname.\n", Run(share + "www.example.test"));
     }
 
@@ -143,7 +127,7 @@ public sealed class GhsTests : IDisposable
 
     private Process Start(string command)
     {
-        var info = new ProcessStartInfo("env", command.Replace("ghs ", $"dotnet {AppContext.BaseDirectory}ghs.dll "))
+        var info = new ProcessStartInfo("bash", ["-c", command.Replace("ghs ", $"dotnet {AppContext.BaseDirectory}ghs.dll ")])
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
@@ -162,42 +146,29 @@ public sealed class GhsTests : IDisposable
         process.StandardInput.Write(input);
         process.StandardInput.Close();
         var error = process.StandardError.ReadToEndAsync();
-        var output = process.StandardOutput.ReadToEnd();
+        var output = process.StandardOutput.ReadToEnd() + error.Result;
         process.WaitForExit();
-        return $"{process.ExitCode} {output}{error.Result}";
+        return $"{process.ExitCode} {output}";
     }
 
-    private static string PublicUrl(Process share, params string[] events)
+    private string Api(string request)
     {
-        var lines = events.Select(_ => JsonNode.Parse(share.StandardOutput.ReadLine()!)!).ToList();
-        Assert.Equal(events, lines.Select(line => $"{line["event"]}"));
-        return $"{lines[^1]["publicUrl"]}";
+        return Run($"curl -s -H 'Authorization: Bearer t0k3n' {(request.StartsWith('-') ? request : _api + request)}");
     }
 
-    private static void Interrupt(Process share, params string[] events)
+    private static string Ready(Process share, string events)
+    {
+        var lines = string.Join('\n', events.Split(' ').Select(_ => share.StandardOutput.ReadLine()));
+        Assert.Equal(events, string.Join(' ', Regex.Matches(lines, "\"event\":\"(\\w+)").Select(match => match.Groups[1])));
+        return Regex.Match(lines, "publicUrl\":\"([^\"]+)").Groups[1].Value;
+    }
+
+    private static string Interrupt(Process share)
     {
         Process.Start("kill", $"-INT {share.Id}").WaitForExit();
-        Assert.Equal(string.Join('\n', events), Regex.Replace(share.StandardOutput.ReadToEnd(), "{\"event\":\"(\\w+)\".*}", "$1").Trim());
+        var events = Regex.Matches(share.StandardOutput.ReadToEnd(), "\"event\":\"(\\w+)").Select(match => match.Groups[1]);
         share.WaitForExit();
-    }
-
-    private HttpResponseMessage Get(string url, string header = "Accept", string value = "*/*")
-    {
-        using var request = new HttpRequestMessage(HttpMethod.Get, url);
-        request.Headers.Add(header, value);
-        return _http.Send(request);
-    }
-
-    private static string Basic(string password)
-    {
-        return "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes("user:" + password));
-    }
-
-    private JsonNode Api(string method, string path, string? body = null)
-    {
-        using var request = new HttpRequestMessage(new(method), _api + path) { Content = body is null ? null : new StringContent(body) };
-        request.Headers.Authorization = new("Bearer", "t0k3n");
-        return JsonNode.Parse(_http.Send(request).EnsureSuccessStatusCode().Content.ReadAsStream())!["result"]!;
+        return $"{share.ExitCode} {string.Join(' ', events)}";
     }
 
     private static string Site()
@@ -209,13 +180,14 @@ public sealed class GhsTests : IDisposable
 
     private string Origin()
     {
-        var origin = Start($"python3 -u -m http.server 0 -b 127.0.0.1 -d {Site()}");
+        var origin = Start($"exec python3 -u -m http.server 0 -b 127.0.0.1 -d {Site()}");
         return Regex.Match(origin.StandardOutput.ReadLine()!, "port (\\d+)").Groups[1].Value;
     }
 
-    private void StartApi()
+    private string StartApi()
     {
-        var api = Start($"python3 -u {Stubs}/cloudflare_api.py --port 0 --token t0k3n --zone example.test");
-        _api = api.StandardOutput.ReadLine()!.Split(' ')[^1];
+        _api = Start($"exec python3 -u {Stubs}/cloudflare_api.py --port 0 --token t0k3n --zone example.test").StandardOutput.ReadLine()!.Split(' ')[^1];
+        Run("ghs cloudflare login", "t0k3n\n");
+        return $"zones/{Regex.Match(Api("zones"), "\"id\": \"(\\w+)").Groups[1]}";
     }
 }

@@ -14,10 +14,8 @@ public sealed class CliParser : ICliParser
             ("version" or "--version", []) => new VersionInvocation(),
             ("scan", [] or ["--json"]) => new ScanInvocation(rest.Count == 1),
             ("doctor", []) => new DoctorInvocation(),
-            ("cloudflare", [] or ["help"]) => new CloudflareInvocation(CloudflareCommand.Help),
-            ("cloudflare", ["login"]) => new CloudflareInvocation(CloudflareCommand.Login),
-            ("cloudflare", ["status"]) => new CloudflareInvocation(CloudflareCommand.Status),
-            ("cloudflare", ["logout"]) => new CloudflareInvocation(CloudflareCommand.Logout),
+            ("cloudflare", [] or ["help" or "login" or "status" or "logout"]) =>
+                new CloudflareInvocation(Enum.Parse<CloudflareCommand>(rest.FirstOrDefault() ?? "help", true)),
             ("share", _) => ParseShare(rest),
             _ => throw new CliUsageException($"Unknown command '{string.Join(' ', arguments)}'.")
         };

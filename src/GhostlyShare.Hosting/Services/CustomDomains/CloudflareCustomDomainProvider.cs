@@ -7,6 +7,7 @@ using GhostlyShare.Core.Services.Tunnel;
 using GhostlyShare.Hosting.Interfaces.CustomDomains;
 using GhostlyShare.Hosting.Models.CustomDomains;
 using GhostlyShare.Hosting.Services.Sharing;
+using Microsoft.AspNetCore.Builder;
 
 namespace GhostlyShare.Hosting.Services.CustomDomains;
 
@@ -20,7 +21,7 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
     };
     private readonly List<string> _createdPaths = [];
     private Process? _process;
-    private PasswordGate? _gate;
+    private WebApplication? _gate;
 
     public Task<bool> HasSavedCredentialAsync(CancellationToken cancellationToken)
     {
@@ -69,7 +70,7 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
         if (request.PasswordProtection.IsEnabled)
         {
             _gate = await PasswordGate.StartAsync(request).ConfigureAwait(false);
-            request = request with { OriginUrl = _gate.Url };
+            request = request with { OriginUrl = _gate.Urls.First() };
         }
 
         var tunnels = $"accounts/{selection.Zone.AccountId}/cfd_tunnel";

@@ -1,19 +1,20 @@
 using GhostlyShare.Core.Interfaces.Tunnel;
 using GhostlyShare.Core.Models.Tunnel;
 using GhostlyShare.Hosting.Interfaces.Sharing;
+using Microsoft.AspNetCore.Builder;
 
 namespace GhostlyShare.Hosting.Services.Sharing;
 
 public sealed class PublicLinkSessionService(ITunnelService tunnelService) : IPublicLinkSessionService
 {
-    private readonly Dictionary<int, PasswordGate> _gates = [];
+    private readonly Dictionary<int, WebApplication> _gates = [];
 
     public async Task<TunnelResult> StartAsync(TunnelRequest request)
     {
         if (request.PasswordProtection.IsEnabled)
         {
             var gate = _gates[request.Port] = await PasswordGate.StartAsync(request).ConfigureAwait(false);
-            request = request with { OriginUrl = gate.Url };
+            request = request with { OriginUrl = gate.Urls.First() };
         }
 
         return await tunnelService.StartAsync(request).ConfigureAwait(false);
