@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for the Cloudflare API (client/v4): the calls ghs makes (token verify, zones, DNS records,
-named tunnels), held in memory, in Cloudflare's {success, errors, result} envelope; Bearer T required.
-python3 stubs/cloudflare_api.py --port P --token T --zone NAME [--zone NAME ...] (port 0: any free one)"""
+named tunnels) on data held in memory, in Cloudflare's {success, errors, result} envelope.
+python3 stubs/cloudflare_api.py --port P --token T --zone NAME [--zone NAME ...] (port 0: any)"""
 import argparse, http.server, json, urllib.parse, uuid
 
 parser = argparse.ArgumentParser()
@@ -19,7 +19,6 @@ class Api(http.server.BaseHTTPRequestHandler):
         errors = [{"code": status, "message": error}] if error else []
         data = json.dumps({"success": not error, "errors": errors, "result": result}).encode()
         self.send_response(status)
-        self.send_header("Content-Type", "application/json")
         self.send_header("Content-Length", str(len(data)))
         self.send_header("Connection", "close")
         self.end_headers()
@@ -29,7 +28,7 @@ class Api(http.server.BaseHTTPRequestHandler):
         if self.headers.get("Authorization") != "Bearer " + options.token:
             return self.reply(None, "Invalid API Token", 403)
         url = urllib.parse.urlsplit(self.path)
-        path = url.path.split("/client/v4/")[-1].strip("/").split("/")
+        path = url.path.split("/client/v4/")[-1].split("/")
         body = json.loads(self.rfile.read(int(self.headers.get("Content-Length") or 0)) or "null")
         route = (self.command, len(path))
         if path == ["user", "tokens", "verify"]:
@@ -42,7 +41,7 @@ class Api(http.server.BaseHTTPRequestHandler):
                 return self.reply([r for r in records.values() if (r["zone_id"], r["name"]) == (path[1], name)])
             if route == ("POST", 3):
                 path.append(uuid.uuid4().hex)
-            elif route[1] != 4 or path[3] not in records:
+            elif path[3:] == [] or path[3] not in records:
                 return self.reply(None, "No such DNS record", 404)
             if route == ("DELETE", 4):
                 return self.reply(records.pop(path[3]))
@@ -51,7 +50,7 @@ class Api(http.server.BaseHTTPRequestHandler):
         if path[:3] == ["accounts", account, "cfd_tunnel"]:
             if route == ("POST", 3):
                 tunnels[str(uuid.uuid4())] = body["name"]
-                return self.reply({"id": list(tunnels)[-1], "name": body["name"]})
+                return self.reply({"id": list(tunnels)[-1]})
             if route == ("DELETE", 4) and path[3] in tunnels:
                 return self.reply({"id": path[3], "name": tunnels.pop(path[3])})
         self.reply(None, "No route for %s %s" % (self.command, url.path), 404)

@@ -1,5 +1,4 @@
 using GhostlyShare.Cli.Commands;
-using GhostlyShare.Cli.Infrastructure;
 using GhostlyShare.Cli.Services;
 using GhostlyShare.Core.Services.Discovery;
 using GhostlyShare.Core.Services.Tunnel;

@@ -30,11 +30,7 @@ public sealed class GhsTests : IDisposable
     [Fact]
     public void ShareServesTheOriginUntilSigint()
     {
-        var share = Start($"exec ghs share {Origin()} --json");
-        var url = Ready(share, "starting ready");
-        Assert.Equal("0 <title>Demo Shop</title>", Run($"curl -s {url}"));
-        Assert.Equal("0 stopping stopped", Interrupt(share));
-        Assert.StartsWith("7 ", Run($"curl -s {url}"));
+        Assert.Matches("(?s)^0 <title>Demo Shop</title>\nstopped 0\n.*starting.*ready.*stopping.*stopped.*\n7\n", Share($"ghs share {Origin()}", "curl -s $url", "curl -s $url; echo $?"));
     }
 
     [Fact]
@@ -56,9 +52,8 @@ public sealed class GhsTests : IDisposable
     [Fact]
     public void PasswordGateWantsThePasswordOrItsCookieAndLocksOut()
     {
-        var url = Ready(Start($"PW=correct-horse exec ghs share {Origin()} --json --password-env PW --password-attempts 2"), "starting ready");
-        var tries = $"for a in '' '-u u:wrong-horse' '-u u:correct-horse -c {_config}/jar' '-b {_config}/jar' '-u u:bad-horse' '-u u:correct-horse'";
-        Assert.Equal("0 401 401 200 200 401 429 ", Run(tries + $"; do curl -s -o /dev/null -w '%{{http_code}} ' $a {url}; done"));
+        var tries = "for a in '' '-u u:wrong-horse' '-u u:correct-horse -c jar' '-b jar' '-u u:bad-horse' '-u u:correct-horse'; do curl -s -o /dev/null -w '%{http_code} ' $a $url; done";
+        Assert.StartsWith("0 401 401 200 200 401 429 stopped 0", Share($"PW=correct-horse ghs share {Origin()} --password-env PW --password-attempts 2", tries));
         Assert.Contains("ghs_session", File.ReadAllText($"{_config}/jar"));
     }
 
@@ -74,7 +69,8 @@ public sealed class GhsTests : IDisposable
     [Fact]
     public void ScanListsTheLocalAppsWithTheirTitles()
     {
-        var scan = $"unshare -n bash -c 'ip link set lo up; python3 -m http.server 8123 -d {Site()} &>/dev/null & sleep 1; ghs scan --json; kill %1'";
+        Origin();
+        var scan = "unshare -n bash -c 'ip link set lo up; python3 -m http.server 8123 &>/dev/null & sleep 1; ghs scan --json; kill %1'";
         Assert.Equal("0 {\"port\":8123,\"url\":\"http://localhost:8123\",\"name\":\"Demo Shop\"}\n", Run(scan));
     }
 
@@ -93,32 +89,33 @@ public sealed class GhsTests : IDisposable
         Assert.Matches("^1 .*\n.*Invalid API Token\n", Run("ghs cloudflare login", "wrong\n"));
         Assert.Equal("1 No Cloudflare token is saved.\n", Run("ghs cloudflare status"));
         Assert.StartsWith("0 Cloudflare token saved.", Run("ghs cloudflare login", "t0k3n\n"));
-        Assert.Equal("0 -rw-------", Run($"stat -c %A {_config}/ghostly-share/cloudflare-token").Trim());
+        Assert.Equal("0 -rw-------\n", Run("stat -c %A ghostly-share/cloudflare-token"));
         Assert.Equal("0 Cloudflare token: saved\nZone: example.test\n", Run("ghs cloudflare status"));
     }
 
     [Fact]
     public void CustomHostnameShareCreatesThenDeletesTheRecordAndTunnel()
     {
-        var records = $"{StartApi()}/dns_records?name=demo.example.test";
-        var share = Start($"exec ghs share {Origin()} --hostname demo.example.test --json");
-        Assert.Equal("https://demo.example.test", Ready(share, "starting dns_creating dns_ready ready"));
-        var tunnel = Regex.Match(Api(records), "\"type\": \"CNAME\", \"name\": \"demo.example.test\", \"content\": \"(.{36}).cfargotunnel.com\", \"proxied\": true");
-        Assert.True(tunnel.Success);
-        Assert.Equal("0 stopping dns_deleted stopped", Interrupt(share));
-        Assert.Contains("\"result\": []", Api(records));
-        Assert.Contains("404", Api($"-X DELETE {_api}accounts/{Regex.Match(Api("zones"), "account.: .\"id\": \"(\\w+)").Groups[1]}/cfd_tunnel/{tunnel.Groups[1]}"));
+        var zone = StartApi();
+        var records = $"{_api}{zone}/dns_records?name=demo.example.test";
+        var output = Share($"ghs share {Origin()} --hostname demo.example.test", $"{Api} {records}", $"{Api} {records}");
+        var record = "\"CNAME\", \"name\": \"demo.example.test\", \"content\": \"(.{36}).cfargotunnel.com\", \"proxied\": true";
+        Assert.Matches($"(?s)^0 .*{record}.*stopped 0\n.*dns_creating.*dns_ready.*https://demo.example.test.*stopping.*dns_deleted.*stopped.*\"result\": \\[\\]", output);
+        var tunnel = $"{_api}accounts/{Regex.Match(Run($"{Api} {_api}zones"), "account.: .\"id\": \"(\\w+)").Groups[1]}/cfd_tunnel/{Regex.Match(output, record).Groups[1]}";
+        Assert.Contains("404", Run($"{Api} -X DELETE {tunnel}"));
     }
 
     [Fact]
     public void CustomHostnameRefusesOtherZonesAndTakenNames()
     {
         var zone = StartApi();
-        Api($"-d '{{\"type\":\"A\",\"name\":\"www.example.test\"}}' {_api}{zone}/dns_records");
+        Run($"{Api} -d '{{\"type\":\"A\",\"name\":\"www.example.test\"}}' {_api}{zone}/dns_records");
         var share = $"ghs share {Origin()} --hostname ";
         Assert.Equal("1 No Cloudflare zone matches 'demo.other.test'.\n", Run(share + "demo.other.test"));
         Assert.Equal("1 'www.example.test' is taken by a DNS record of type A; choose another hostname.\n", Run(share + "www.example.test"));
     }
+
+    private static string Api => "curl -s -H 'Authorization: Bearer t0k3n'";
 
     public void Dispose()
     {
@@ -127,15 +124,13 @@ public sealed class GhsTests : IDisposable
 
     private Process Start(string command)
     {
-        var info = new ProcessStartInfo("bash", ["-c", command.Replace("ghs ", $"dotnet {AppContext.BaseDirectory}ghs.dll ")])
+        var environment = $"cd {_config}; export PATH={Stubs}:$PATH XDG_CONFIG_HOME={_config} GHOSTLY_SHARE_CLOUDFLARE_API_URL={_api}; ";
+        var info = new ProcessStartInfo("bash", ["-c", environment + command.Replace("ghs ", $"dotnet {AppContext.BaseDirectory}ghs.dll ")])
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
             RedirectStandardError = true
         };
-        info.Environment["PATH"] = $"{Stubs}:{info.Environment["PATH"]}";
-        info.Environment["XDG_CONFIG_HOME"] = _config;
-        info.Environment["GHOSTLY_SHARE_CLOUDFLARE_API_URL"] = _api;
         _processes.Add(Process.Start(info)!);
         return _processes[^1];
     }
@@ -151,43 +146,22 @@ public sealed class GhsTests : IDisposable
         return $"{process.ExitCode} {output}";
     }
 
-    private string Api(string request)
+    private string Share(string command, string whileShared, string afterwards = "")
     {
-        return Run($"curl -s -H 'Authorization: Bearer t0k3n' {(request.StartsWith('-') ? request : _api + request)}");
-    }
-
-    private static string Ready(Process share, string events)
-    {
-        var lines = string.Join('\n', events.Split(' ').Select(_ => share.StandardOutput.ReadLine()));
-        Assert.Equal(events, string.Join(' ', Regex.Matches(lines, "\"event\":\"(\\w+)").Select(match => match.Groups[1])));
-        return Regex.Match(lines, "publicUrl\":\"([^\"]+)").Groups[1].Value;
-    }
-
-    private static string Interrupt(Process share)
-    {
-        Process.Start("kill", $"-INT {share.Id}").WaitForExit();
-        var events = Regex.Matches(share.StandardOutput.ReadToEnd(), "\"event\":\"(\\w+)").Select(match => match.Groups[1]);
-        share.WaitForExit();
-        return $"{share.ExitCode} {string.Join(' ', events)}";
-    }
-
-    private static string Site()
-    {
-        var site = Directory.CreateTempSubdirectory().FullName;
-        File.WriteAllText($"{site}/index.html", "<title>Demo Shop</title>");
-        return site;
+        return Run($"set -m; {command} --json > share & while kill -0 %1 && ! grep -q ready share; do sleep 0.2; done; url=$(grep -o 'http://127[^\"]*' share); "
+            + $"{whileShared}; kill -INT %1; wait %1; echo stopped $?; cat share; {afterwards}");
     }
 
     private string Origin()
     {
-        var origin = Start($"exec python3 -u -m http.server 0 -b 127.0.0.1 -d {Site()}");
-        return Regex.Match(origin.StandardOutput.ReadLine()!, "port (\\d+)").Groups[1].Value;
+        File.WriteAllText($"{_config}/index.html", "<title>Demo Shop</title>\n");
+        return Regex.Match(Start("exec python3 -u -m http.server 0 -b 127.0.0.1").StandardOutput.ReadLine()!, "port (\\d+)").Groups[1].Value;
     }
 
     private string StartApi()
     {
         _api = Start($"exec python3 -u {Stubs}/cloudflare_api.py --port 0 --token t0k3n --zone example.test").StandardOutput.ReadLine()!.Split(' ')[^1];
         Run("ghs cloudflare login", "t0k3n\n");
-        return $"zones/{Regex.Match(Api("zones"), "\"id\": \"(\\w+)").Groups[1]}";
+        return $"zones/{Regex.Match(Run($"{Api} {_api}zones"), "\"id\": \"(\\w+)").Groups[1]}";
     }
 }

@@ -1,7 +1,6 @@
+using GhostlyShare.Cli.Parsing;
 using System.Diagnostics;
 using GhostlyShare.Cli.Exceptions;
-using GhostlyShare.Cli.Infrastructure;
-using GhostlyShare.Cli.Parsing;
 
 namespace GhostlyShare.Cli.Commands;
 

@@ -1,4 +1,3 @@
-using GhostlyShare.Cli.Infrastructure;
 using GhostlyShare.Cli.Parsing;
 using GhostlyShare.Hosting.Interfaces.CustomDomains;
 

@@ -1,4 +1,3 @@
-using GhostlyShare.Cli.Infrastructure;
 using GhostlyShare.Cli.Parsing;
 using GhostlyShare.Core.Services.Tunnel;
 using GhostlyShare.Hosting.Interfaces.CustomDomains;
@@ -9,21 +8,19 @@ public sealed class DoctorCommand(ICustomDomainProvider customDomainProvider, IC
 {
     public async Task<int> RunAsync(DoctorInvocation invocation, CancellationToken cancellationToken = default)
     {
-        var exitCode = 0;
+        string? version = null;
         try
         {
-            using var process = CloudflaredProcess.Start("--version");
-            output.WriteOutLine($"cloudflared: {await process.StandardOutput.ReadLineAsync(cancellationToken)}");
+            version = await CloudflaredProcess.Start("--version").StandardOutput.ReadLineAsync(cancellationToken);
         }
         catch (InvalidOperationException)
         {
-            output.WriteOutLine("cloudflared: not found on PATH.");
-            exitCode = 1;
         }
 
+        output.WriteOutLine($"cloudflared: {version ?? "not found on PATH."}");
         output.WriteOutLine(await customDomainProvider.HasSavedCredentialAsync(cancellationToken)
             ? "Cloudflare token: saved"
             : "Cloudflare token: not saved (needed for --hostname; run 'ghs cloudflare login')");
-        return exitCode;
+        return version is null ? 1 : 0;
     }
 }

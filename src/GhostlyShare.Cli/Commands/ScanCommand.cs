@@ -1,4 +1,3 @@
-using GhostlyShare.Cli.Infrastructure;
 using GhostlyShare.Cli.Parsing;
 using GhostlyShare.Cli.Services;
 using GhostlyShare.Core.Interfaces.Discovery;

@@ -2,8 +2,5 @@ namespace GhostlyShare.Cli.Infrastructure;
 
 public sealed class AssemblyVersionProvider : IVersionProvider
 {
-    public string GetVersion()
-    {
-        return typeof(AssemblyVersionProvider).Assembly.GetName().Version!.ToString(3);
-    }
+    public string GetVersion() => typeof(AssemblyVersionProvider).Assembly.GetName().Version!.ToString(3);
 }

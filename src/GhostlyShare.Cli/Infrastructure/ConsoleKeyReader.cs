@@ -2,8 +2,5 @@ namespace GhostlyShare.Cli.Infrastructure;
 
 public sealed class ConsoleKeyReader : IConsoleKeyReader
 {
-    public ConsoleKeyInfo ReadKey(bool intercept)
-    {
-        return Console.ReadKey(intercept);
-    }
+    public ConsoleKeyInfo ReadKey(bool intercept) => Console.ReadKey(intercept);
 }

@@ -6,13 +6,7 @@ public sealed class ConsoleOutput : IConsoleOutput
 
     public TextWriter Error => Console.Error;
 
-    public void WriteOutLine(string value = "")
-    {
-        Out.WriteLine(value);
-    }
+    public void WriteOutLine(string value = "") => Out.WriteLine(value);
 
-    public void WriteErrorLine(string value = "")
-    {
-        Error.WriteLine(value);
-    }
+    public void WriteErrorLine(string value = "") => Error.WriteLine(value);
 }

@@ -2,8 +2,5 @@ namespace GhostlyShare.Cli.Infrastructure;
 
 public sealed class EnvironmentReader : IEnvironmentReader
 {
-    public string? GetEnvironmentVariable(string name)
-    {
-        return Environment.GetEnvironmentVariable(name);
-    }
+    public string? GetEnvironmentVariable(string name) => Environment.GetEnvironmentVariable(name);
 }

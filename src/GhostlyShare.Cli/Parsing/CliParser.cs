@@ -46,12 +46,9 @@ public sealed class CliParser : ICliParser
         return invocation.Target != "" ? invocation : throw new CliUsageException("Missing target for 'share'.");
     }
 
-    private static int ParseCount(string option, string value)
-    {
-        return int.TryParse(value, out var count) && count >= 1
-            ? count
-            : throw new CliUsageException($"{option} needs a whole number of at least 1, not '{value}'.");
-    }
+    private static int ParseCount(string option, string value) => int.TryParse(value, out var count) && count >= 1
+        ? count
+        : throw new CliUsageException($"{option} needs a whole number of at least 1, not '{value}'.");
 
     private static TimeSpan ParseDuration(string value)
     {

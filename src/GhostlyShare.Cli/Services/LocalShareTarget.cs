@@ -4,8 +4,5 @@ namespace GhostlyShare.Cli.Services;
 
 public sealed record LocalShareTarget(int Port, string OriginUrl, bool AllowInvalidOriginCertificate, string? Fingerprint, string AppName)
 {
-    public LocalApp ToLocalApp()
-    {
-        return new LocalApp(Port, OriginUrl, AppName, Fingerprint);
-    }
+    public LocalApp ToLocalApp() => new LocalApp(Port, OriginUrl, AppName, Fingerprint);
 }

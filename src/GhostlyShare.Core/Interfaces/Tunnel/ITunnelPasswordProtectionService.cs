@@ -1,5 +1,3 @@
-using GhostlyShare.Core.Models.Tunnel;
-
 namespace GhostlyShare.Core.Interfaces.Tunnel;
 
 public interface ITunnelPasswordProtectionService

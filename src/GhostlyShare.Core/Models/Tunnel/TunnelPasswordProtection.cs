@@ -2,27 +2,11 @@ using System.Security.Cryptography;
 
 namespace GhostlyShare.Core.Models.Tunnel;
 
-public sealed class TunnelPasswordProtection
+public sealed record TunnelPasswordProtection(bool IsEnabled, int MaxAttempts, TimeSpan SessionDuration, byte[] Salt, byte[] Hash)
 {
-    public static TunnelPasswordProtection Disabled { get; } = new();
+    public static TunnelPasswordProtection Disabled { get; } = new(false, 0, TimeSpan.Zero, [], []);
 
-    public bool IsEnabled { get; init; }
+    public bool Matches(string password) => IsEnabled && CryptographicOperations.FixedTimeEquals(ComputeHash(password, Salt), Hash);
 
-    public int MaxAttempts { get; init; }
-
-    public TimeSpan SessionDuration { get; init; }
-
-    public byte[] Salt { get; init; } = [];
-
-    public byte[] Hash { get; init; } = [];
-
-    public bool Matches(string password)
-    {
-        return IsEnabled && CryptographicOperations.FixedTimeEquals(ComputeHash(password, Salt), Hash);
-    }
-
-    public static byte[] ComputeHash(string password, byte[] salt)
-    {
-        return Rfc2898DeriveBytes.Pbkdf2(password, salt, 100_000, HashAlgorithmName.SHA256, 32);
-    }
+    public static byte[] ComputeHash(string password, byte[] salt) => Rfc2898DeriveBytes.Pbkdf2(password, salt, 100_000, HashAlgorithmName.SHA256, 32);
 }

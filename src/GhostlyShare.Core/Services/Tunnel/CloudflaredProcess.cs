@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
-using GhostlyShare.Core.Models.Tunnel;
 
 namespace GhostlyShare.Core.Services.Tunnel;
 
@@ -44,11 +43,5 @@ public static class CloudflaredProcess
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
         return await found.Task.WaitAsync(cancellationToken).ConfigureAwait(false);
-    }
-
-    public static async Task StopAsync(Process process)
-    {
-        process.Kill(true);
-        await process.WaitForExitAsync().ConfigureAwait(false);
     }
 }

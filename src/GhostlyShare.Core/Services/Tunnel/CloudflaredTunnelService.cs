@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using GhostlyShare.Core.Interfaces.Tunnel;
-using GhostlyShare.Core.Models.Tunnel;
 
 namespace GhostlyShare.Core.Services.Tunnel;
 
@@ -12,17 +11,13 @@ public sealed class CloudflaredTunnelService : ITunnelService
     {
         var process = CloudflaredProcess.StartTunnel(request);
         _processes.Add(process);
-        var publicUrl = await CloudflaredProcess.WaitForOutputAsync(process, @"\|\s+(https?://\S+)\s+\|").ConfigureAwait(false);
-        return new TunnelResult(publicUrl);
+        return new TunnelResult(await CloudflaredProcess.WaitForOutputAsync(process, @"\|\s+(https?://\S+)\s+\|").ConfigureAwait(false));
     }
 
-    public async Task StopAllAsync()
+    public Task StopAllAsync()
     {
-        foreach (var process in _processes)
-        {
-            await CloudflaredProcess.StopAsync(process).ConfigureAwait(false);
-        }
-
+        _processes.ForEach(process => process.Kill(true));
         _processes.Clear();
+        return Task.CompletedTask;
     }
 }

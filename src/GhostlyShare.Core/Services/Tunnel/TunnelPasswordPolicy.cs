@@ -1,5 +1,4 @@
 using GhostlyShare.Core.Interfaces.Tunnel;
-using GhostlyShare.Core.Models.Tunnel;
 
 namespace GhostlyShare.Core.Services.Tunnel;
 

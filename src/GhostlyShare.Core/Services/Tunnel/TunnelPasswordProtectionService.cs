@@ -1,6 +1,5 @@
 using System.Security.Cryptography;
 using GhostlyShare.Core.Interfaces.Tunnel;
-using GhostlyShare.Core.Models.Tunnel;
 
 namespace GhostlyShare.Core.Services.Tunnel;
 
@@ -9,13 +8,6 @@ public sealed class TunnelPasswordProtectionService : ITunnelPasswordProtectionS
     public TunnelPasswordProtection Create(string password, int maxAttempts, TimeSpan sessionDuration)
     {
         var salt = RandomNumberGenerator.GetBytes(16);
-        return new TunnelPasswordProtection
-        {
-            IsEnabled = true,
-            MaxAttempts = maxAttempts,
-            SessionDuration = sessionDuration,
-            Salt = salt,
-            Hash = TunnelPasswordProtection.ComputeHash(password, salt)
-        };
+        return new TunnelPasswordProtection(true, maxAttempts, sessionDuration, salt, TunnelPasswordProtection.ComputeHash(password, salt));
     }
 }

@@ -1,4 +1,3 @@
-using GhostlyShare.Core.Models.Tunnel;
 using GhostlyShare.Hosting.Models.CustomDomains;
 
 namespace GhostlyShare.Hosting.Interfaces.CustomDomains;

@@ -1,5 +1,3 @@
-using GhostlyShare.Core.Models.Tunnel;
-
 namespace GhostlyShare.Hosting.Interfaces.Sharing;
 
 public interface IPublicLinkSessionService

@@ -1,5 +1,3 @@
-using GhostlyShare.Core.Models.Tunnel;
-
 namespace GhostlyShare.Hosting.Models.CustomDomains;
 
 public sealed record CustomDomainPublishRequest : TunnelRequest

@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using GhostlyShare.Core.Models.Tunnel;
 using GhostlyShare.Core.Services.Tunnel;
 using GhostlyShare.Hosting.Interfaces.CustomDomains;
 using GhostlyShare.Hosting.Models.CustomDomains;
@@ -23,10 +22,7 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
     private Process? _process;
     private WebApplication? _gate;
 
-    public Task<bool> HasSavedCredentialAsync(CancellationToken cancellationToken)
-    {
-        return Task.FromResult(File.Exists(_tokenPath));
-    }
+    public Task<bool> HasSavedCredentialAsync(CancellationToken cancellationToken) => Task.FromResult(File.Exists(_tokenPath));
 
     public async Task SaveCredentialAsync(string token, CancellationToken cancellationToken)
     {
@@ -96,11 +92,7 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
 
     public async Task CleanupAllAsync(CancellationToken cancellationToken)
     {
-        if (_process is not null)
-        {
-            await CloudflaredProcess.StopAsync(_process).ConfigureAwait(false);
-        }
-
+        _process?.Kill(true);
         foreach (var path in _createdPaths)
         {
             await SendAsync("DELETE", path, null, cancellationToken).ConfigureAwait(false);

@@ -1,7 +1,6 @@
 using System.Collections.Concurrent;
 using System.Security.Cryptography;
 using System.Text;
-using GhostlyShare.Core.Models.Tunnel;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
@@ -37,7 +36,7 @@ public static class PasswordGate
             }
             else if (password is not null && failedAttempts >= protection.MaxAttempts)
             {
-                context.Response.StatusCode = StatusCodes.Status429TooManyRequests;
+                context.Response.StatusCode = 429;
             }
             else if (password is not null && protection.Matches(password))
             {
@@ -53,7 +52,7 @@ public static class PasswordGate
                     Interlocked.Increment(ref failedAttempts);
                 }
 
-                context.Response.StatusCode = StatusCodes.Status401Unauthorized;
+                context.Response.StatusCode = 401;
                 context.Response.Headers.WWWAuthenticate = "Basic realm=\"Ghostly Share\"";
             }
         });

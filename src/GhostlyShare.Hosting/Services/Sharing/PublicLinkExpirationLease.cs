@@ -1,5 +1,3 @@
-using GhostlyShare.Hosting.Interfaces.Sharing;
-
 namespace GhostlyShare.Hosting.Services.Sharing;
 
 public sealed class PublicLinkExpirationLease : IPublicLinkExpirationLease
@@ -16,10 +14,7 @@ public sealed class PublicLinkExpirationLease : IPublicLinkExpirationLease
 
     public Task Expired { get; }
 
-    public void Dispose()
-    {
-        _cancellation.Cancel();
-    }
+    public void Dispose() => _cancellation.Cancel();
 
     private async Task ExpireAsync(TimeSpan duration, Func<CancellationToken, Task> onExpired)
     {

@@ -1,5 +1,3 @@
-using GhostlyShare.Hosting.Interfaces.Sharing;
-
 namespace GhostlyShare.Hosting.Services.Sharing;
 
 public sealed class PublicLinkHealthMonitor(TimeSpan? interval = null) : IPublicLinkHealthMonitor
@@ -7,15 +5,9 @@ public sealed class PublicLinkHealthMonitor(TimeSpan? interval = null) : IPublic
     private readonly HttpClient _httpClient = new() { Timeout = TimeSpan.FromSeconds(10) };
     private readonly CancellationTokenSource _stopping = new();
 
-    public void Start(PublicLinkHealthMonitorRequest request)
-    {
-        _ = MonitorAsync(request, _stopping.Token);
-    }
+    public void Start(PublicLinkHealthMonitorRequest request) => _ = MonitorAsync(request, _stopping.Token);
 
-    public void Stop()
-    {
-        _stopping.Cancel();
-    }
+    public void Stop() => _stopping.Cancel();
 
     public void Dispose()
     {

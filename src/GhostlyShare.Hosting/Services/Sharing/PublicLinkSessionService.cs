@@ -1,6 +1,4 @@
 using GhostlyShare.Core.Interfaces.Tunnel;
-using GhostlyShare.Core.Models.Tunnel;
-using GhostlyShare.Hosting.Interfaces.Sharing;
 using Microsoft.AspNetCore.Builder;
 
 namespace GhostlyShare.Hosting.Services.Sharing;

@@ -1,3 +1,0 @@
-namespace GhostlyShare.Cli.Parsing;
-
-public sealed record CloudflareInvocation(CloudflareCommand Command) : CliInvocation;

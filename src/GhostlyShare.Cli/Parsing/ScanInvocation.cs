@@ -1,3 +1,0 @@
-namespace GhostlyShare.Cli.Parsing;
-
-public sealed record ScanInvocation(bool Json) : CliInvocation;
