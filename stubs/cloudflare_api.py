@@ -1,7 +1,6 @@
 #!/usr/bin/env python3
-"""Stand-in for the Cloudflare API (client/v4): the calls ghs makes (token verify, zones, DNS records,
-named tunnels) on data held in memory, in Cloudflare's {success, errors, result} envelope.
-python3 stubs/cloudflare_api.py --port P --token T --zone NAME [--zone NAME ...] (port 0: any)"""
+"""Stand-in for the Cloudflare API (client/v4): the calls ghs makes, on zones, DNS records and tunnels
+held in memory. python3 stubs/cloudflare_api.py --port P (0: any) --token T --zone NAME [--zone NAME]"""
 import argparse, http.server, json, urllib.parse, uuid
 
 parser = argparse.ArgumentParser()
@@ -16,8 +15,7 @@ records, tunnels = {}, {}
 
 class Api(http.server.BaseHTTPRequestHandler):
     def reply(self, result, error=None, status=200):
-        errors = [{"code": status, "message": error}] if error else []
-        data = json.dumps({"success": not error, "errors": errors, "result": result}).encode()
+        data = json.dumps({"success": not error, "errors": [{"message": error}] if error else [], "result": result}).encode()
         self.send_response(status)
         self.send_header("Content-Length", str(len(data)))
         self.send_header("Connection", "close")
@@ -53,7 +51,7 @@ class Api(http.server.BaseHTTPRequestHandler):
                 return self.reply({"id": list(tunnels)[-1]})
             if route == ("DELETE", 4) and path[3] in tunnels:
                 return self.reply({"id": path[3], "name": tunnels.pop(path[3])})
-        self.reply(None, "No route for %s %s" % (self.command, url.path), 404)
+        self.reply(None, "No route", 404)
 
     do_GET = do_POST = do_PUT = do_DELETE = call
 

@@ -12,23 +12,13 @@ public sealed record ScanInvocation(bool Json) : CliInvocation;
 
 public sealed record CloudflareInvocation(CloudflareCommand Command) : CliInvocation;
 
-public sealed record ShareInvocation : CliInvocation
-{
-    public string Target { get; init; } = string.Empty;
-
-    public bool Json { get; init; }
-
-    public bool UrlOnly { get; init; }
-
-    public string? CustomHostname { get; init; }
-
-    public bool PasswordPrompt { get; init; }
-
-    public string? PasswordEnvironmentVariable { get; init; }
-
-    public int PasswordAttempts { get; init; } = 5;
-
-    public int PasswordSessionMinutes { get; init; } = 60;
-
-    public TimeSpan? ExpirationPolicy { get; init; }
-}
+public sealed record ShareInvocation(
+    string Target = "",
+    bool Json = false,
+    bool UrlOnly = false,
+    string? CustomHostname = null,
+    bool PasswordPrompt = false,
+    string? PasswordEnvironmentVariable = null,
+    int PasswordAttempts = 5,
+    int PasswordSessionMinutes = 60,
+    TimeSpan? ExpirationPolicy = null) : CliInvocation;

@@ -52,9 +52,8 @@ public sealed class CliParser : ICliParser
 
     private static TimeSpan ParseDuration(string value)
     {
-        var match = Regex.Match(value, "^([1-9][0-9]{0,5})([smhd])$");
-        return match.Success
-            ? TimeSpan.FromSeconds(int.Parse(match.Groups[1].Value) * match.Groups[2].Value switch { "s" => 1, "m" => 60, "h" => 3600, _ => 86400L })
+        return Regex.IsMatch(value, "^[1-9][0-9]{0,5}[smhd]$")
+            ? TimeSpan.FromSeconds(long.Parse(value[..^1]) * new[] { 1, 60, 3600, 86400 }["smhd".IndexOf(value[^1])])
             : throw new CliUsageException($"--expires needs a duration such as 90s, 30m, 2h or 1d, not '{value}'.");
     }
 }

@@ -20,8 +20,8 @@ public sealed class LocalAppScanner : ILocalAppScanner
     {
         try
         {
-            using var response = await _httpClient.GetAsync(url, cancellationToken).ConfigureAwait(false);
-            var page = await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
+            using var response = await _httpClient.GetAsync(url, cancellationToken);
+            var page = await response.Content.ReadAsStringAsync(cancellationToken);
             var title = Regex.Match(page, "<title[^>]*>([^<]*)", RegexOptions.IgnoreCase).Groups[1].Value.Trim();
             var server = response.Headers.Server.ToString();
             return new LocalApp(
@@ -39,7 +39,7 @@ public sealed class LocalAppScanner : ILocalAppScanner
     public async Task<IReadOnlyList<LocalApp>> ScanAsync(CancellationToken cancellationToken = default)
     {
         var ports = IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Select(listener => listener.Port).Distinct().Order();
-        var apps = await Task.WhenAll(ports.Select(port => ProbeAsync(new Uri($"http://localhost:{port}"), cancellationToken))).ConfigureAwait(false);
+        var apps = await Task.WhenAll(ports.Select(port => ProbeAsync(new Uri($"http://localhost:{port}"), cancellationToken)));
         return apps.OfType<LocalApp>().ToList();
     }
 }

@@ -42,6 +42,6 @@ public static class CloudflaredProcess
         process.ErrorDataReceived += onLine;
         process.BeginOutputReadLine();
         process.BeginErrorReadLine();
-        return await found.Task.WaitAsync(cancellationToken).ConfigureAwait(false);
+        return await found.Task.WaitAsync(cancellationToken);
     }
 }

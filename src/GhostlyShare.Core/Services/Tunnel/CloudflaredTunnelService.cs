@@ -11,7 +11,7 @@ public sealed class CloudflaredTunnelService : ITunnelService
     {
         var process = CloudflaredProcess.StartTunnel(request);
         _processes.Add(process);
-        return new TunnelResult(await CloudflaredProcess.WaitForOutputAsync(process, @"\|\s+(https?://\S+)\s+\|").ConfigureAwait(false));
+        return new TunnelResult(await CloudflaredProcess.WaitForOutputAsync(process, @"\|\s+(https?://\S+)\s+\|"));
     }
 
     public Task StopAllAsync()

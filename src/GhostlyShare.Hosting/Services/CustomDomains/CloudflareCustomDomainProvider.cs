@@ -21,12 +21,13 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
     private readonly List<string> _createdPaths = [];
     private Process? _process;
     private WebApplication? _gate;
+    private JsonNode? _existingRecord;
 
     public Task<bool> HasSavedCredentialAsync(CancellationToken cancellationToken) => Task.FromResult(File.Exists(_tokenPath));
 
     public async Task SaveCredentialAsync(string token, CancellationToken cancellationToken)
     {
-        await SendAsync("GET", "user/tokens/verify", null, cancellationToken, token).ConfigureAwait(false);
+        await SendAsync("GET", "user/tokens/verify", null, cancellationToken, token);
         Directory.CreateDirectory(Path.GetDirectoryName(_tokenPath)!);
         File.WriteAllText(_tokenPath, token);
         if (!OperatingSystem.IsWindows())
@@ -43,14 +44,13 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
 
     public async Task<IReadOnlyList<CustomDomainZone>> GetZonesAsync(CancellationToken cancellationToken)
     {
-        var zones = await SendAsync("GET", "zones", null, cancellationToken).ConfigureAwait(false);
-        return zones.AsArray().Select(zone => new CustomDomainZone($"{zone!["id"]}", $"{zone["name"]}", $"{zone["account"]!["id"]}")).ToList();
+        return (await SendAsync("GET", "zones", null, cancellationToken)).AsArray().Select(zone => new CustomDomainZone($"{zone!["id"]}", $"{zone["name"]}", $"{zone["account"]!["id"]}")).ToList();
     }
 
     public async Task<CustomDomainHostnameCheck> CheckHostnameAsync(CustomDomainZone zone, string hostnameLabel, CancellationToken cancellationToken)
     {
         var fullHostname = hostnameLabel == "" ? zone.Name : $"{hostnameLabel}.{zone.Name}";
-        var record = await FindRecordAsync(zone, fullHostname, cancellationToken).ConfigureAwait(false);
+        var record = _existingRecord = (await SendAsync("GET", $"zones/{zone.Id}/dns_records?name={fullHostname}", null, cancellationToken)).AsArray().FirstOrDefault();
         var status = record is null ? CustomDomainHostnameCheckStatus.Available
             : $"{record["type"]}" == "CNAME" && $"{record["content"]}".EndsWith(".cfargotunnel.com") ? CustomDomainHostnameCheckStatus.AlreadyExists
             : CustomDomainHostnameCheckStatus.Taken;
@@ -65,27 +65,25 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
         TunnelRequest request = selection.Request;
         if (request.PasswordProtection.IsEnabled)
         {
-            _gate = await PasswordGate.StartAsync(request).ConfigureAwait(false);
+            _gate = await PasswordGate.StartAsync(request);
             request = request with { OriginUrl = _gate.Urls.First() };
         }
 
         var tunnels = $"accounts/{selection.Zone.AccountId}/cfd_tunnel";
         var secret = Convert.ToBase64String(RandomNumberGenerator.GetBytes(32));
         var tunnel = new { name = $"ghostly-share-{selection.Request.StableKey}", tunnel_secret = secret, config_src = "local" };
-        var tunnelId = $"{(await SendAsync("POST", tunnels, tunnel, cancellationToken).ConfigureAwait(false))["id"]}";
+        var tunnelId = $"{(await SendAsync("POST", tunnels, tunnel, cancellationToken))["id"]}";
         _createdPaths.Add($"{tunnels}/{tunnelId}");
 
         var token = JsonSerializer.SerializeToUtf8Bytes(new { a = selection.Zone.AccountId, t = tunnelId, s = secret });
         _process = CloudflaredProcess.StartTunnel(request, "run", "--token", Convert.ToBase64String(token));
-        await CloudflaredProcess.WaitForOutputAsync(_process, "Registered tunnel connection", cancellationToken).ConfigureAwait(false);
+        await CloudflaredProcess.WaitForOutputAsync(_process, "Registered tunnel connection", cancellationToken);
 
         var records = $"zones/{selection.Zone.Id}/dns_records";
-        var existing = await FindRecordAsync(selection.Zone, selection.FullHostname, cancellationToken).ConfigureAwait(false);
-        var record = await SendAsync(
-            existing is null ? "POST" : "PUT",
-            existing is null ? records : $"{records}/{existing["id"]}",
-            new { type = "CNAME", name = selection.FullHostname, content = $"{tunnelId}.cfargotunnel.com", proxied = true },
-            cancellationToken).ConfigureAwait(false);
+        var body = new { type = "CNAME", name = selection.FullHostname, content = $"{tunnelId}.cfargotunnel.com", proxied = true };
+        var record = _existingRecord is null
+            ? await SendAsync("POST", records, body, cancellationToken)
+            : await SendAsync("PUT", $"{records}/{_existingRecord["id"]}", body, cancellationToken);
         _createdPaths.Insert(0, $"{records}/{record["id"]}");
         return new TunnelResult($"https://{selection.FullHostname}");
     }
@@ -95,19 +93,13 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
         _process?.Kill(true);
         foreach (var path in _createdPaths)
         {
-            await SendAsync("DELETE", path, null, cancellationToken).ConfigureAwait(false);
+            await SendAsync("DELETE", path, null, cancellationToken);
         }
 
         if (_gate is not null)
         {
-            await _gate.DisposeAsync().ConfigureAwait(false);
+            await _gate.DisposeAsync();
         }
-    }
-
-    private async Task<JsonNode?> FindRecordAsync(CustomDomainZone zone, string fullHostname, CancellationToken cancellationToken)
-    {
-        var records = await SendAsync("GET", $"zones/{zone.Id}/dns_records?name={fullHostname}", null, cancellationToken).ConfigureAwait(false);
-        return records.AsArray().FirstOrDefault();
     }
 
     private async Task<JsonNode> SendAsync(string method, string path, object? body, CancellationToken cancellationToken, string? token = null)
@@ -115,8 +107,8 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
         using var request = new HttpRequestMessage(new HttpMethod(method), path);
         request.Headers.Authorization = new("Bearer", token ?? File.ReadAllText(_tokenPath));
         request.Content = body is null ? null : new StringContent(JsonSerializer.Serialize(body), null, "application/json");
-        using var response = await _httpClient.SendAsync(request, cancellationToken).ConfigureAwait(false);
-        var answer = JsonNode.Parse(await response.Content.ReadAsStringAsync(cancellationToken).ConfigureAwait(false))!;
+        using var response = await _httpClient.SendAsync(request, cancellationToken);
+        var answer = JsonNode.Parse(await response.Content.ReadAsStringAsync(cancellationToken))!;
         var errors = answer["errors"]!.AsArray().Select(error => error!["message"]);
         return (bool)answer["success"]! ? answer["result"]! : throw new InvalidOperationException($"Cloudflare refused {method} {path}: {string.Join("; ", errors)}");
     }

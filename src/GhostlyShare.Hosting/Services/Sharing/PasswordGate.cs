@@ -32,7 +32,7 @@ public static class PasswordGate
                 : null;
             if (session is not null && sessions.TryGetValue(session, out var expiresAt) && expiresAt > DateTimeOffset.UtcNow)
             {
-                await next(context).ConfigureAwait(false);
+                await next(context);
             }
             else if (password is not null && failedAttempts >= protection.MaxAttempts)
             {
@@ -43,7 +43,7 @@ public static class PasswordGate
                 session = Convert.ToHexString(RandomNumberGenerator.GetBytes(32));
                 sessions[session] = DateTimeOffset.UtcNow + protection.SessionDuration;
                 context.Response.Cookies.Append("ghs_session", session, new() { HttpOnly = true, MaxAge = protection.SessionDuration });
-                await next(context).ConfigureAwait(false);
+                await next(context);
             }
             else
             {
@@ -59,7 +59,7 @@ public static class PasswordGate
         var clientConfig = new HttpClientConfig { DangerousAcceptAnyServerCertificate = request.AllowInvalidOriginCertificate };
         var client = new ForwarderHttpClientFactory().CreateClient(new() { NewConfig = clientConfig });
         gate.MapForwarder("/{**path}", request.OriginUrl, ForwarderRequestConfig.Empty, HttpTransformer.Default, client);
-        await gate.StartAsync().ConfigureAwait(false);
+        await gate.StartAsync();
         return gate;
     }
 }

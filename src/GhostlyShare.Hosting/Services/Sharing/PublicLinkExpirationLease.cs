@@ -18,7 +18,7 @@ public sealed class PublicLinkExpirationLease : IPublicLinkExpirationLease
 
     private async Task ExpireAsync(TimeSpan duration, Func<CancellationToken, Task> onExpired)
     {
-        await Task.Delay(duration, _cancellation.Token).ConfigureAwait(false);
-        await onExpired(_cancellation.Token).ConfigureAwait(false);
+        await Task.Delay(duration, _cancellation.Token);
+        await onExpired(_cancellation.Token);
     }
 }

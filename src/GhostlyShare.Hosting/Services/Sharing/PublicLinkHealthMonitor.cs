@@ -2,18 +2,14 @@ namespace GhostlyShare.Hosting.Services.Sharing;
 
 public sealed class PublicLinkHealthMonitor(TimeSpan? interval = null) : IPublicLinkHealthMonitor
 {
-    private readonly HttpClient _httpClient = new() { Timeout = TimeSpan.FromSeconds(10) };
+    private readonly HttpClient _httpClient = new();
     private readonly CancellationTokenSource _stopping = new();
 
     public void Start(PublicLinkHealthMonitorRequest request) => _ = MonitorAsync(request, _stopping.Token);
 
     public void Stop() => _stopping.Cancel();
 
-    public void Dispose()
-    {
-        Stop();
-        _httpClient.Dispose();
-    }
+    public void Dispose() => Stop();
 
     private async Task MonitorAsync(PublicLinkHealthMonitorRequest request, CancellationToken cancellationToken)
     {
@@ -21,11 +17,11 @@ public sealed class PublicLinkHealthMonitor(TimeSpan? interval = null) : IPublic
         var failures = 0;
         while (!answeredHealthy || failures < 3)
         {
-            await Task.Delay(interval ?? TimeSpan.FromSeconds(10), cancellationToken).ConfigureAwait(false);
+            await Task.Delay(interval ?? TimeSpan.FromSeconds(10), cancellationToken);
             string? failure;
             try
             {
-                using var response = await _httpClient.GetAsync(request.PublicUrl, cancellationToken).ConfigureAwait(false);
+                using var response = await _httpClient.GetAsync(request.PublicUrl, cancellationToken);
                 failure = (int)response.StatusCode < 500 ? null : $"HTTP {(int)response.StatusCode}";
             }
             catch (Exception exception) when (exception is HttpRequestException or TaskCanceledException && !cancellationToken.IsCancellationRequested)

@@ -11,18 +11,18 @@ public sealed class PublicLinkSessionService(ITunnelService tunnelService) : IPu
     {
         if (request.PasswordProtection.IsEnabled)
         {
-            var gate = _gates[request.Port] = await PasswordGate.StartAsync(request).ConfigureAwait(false);
+            var gate = _gates[request.Port] = await PasswordGate.StartAsync(request);
             request = request with { OriginUrl = gate.Urls.First() };
         }
 
-        return await tunnelService.StartAsync(request).ConfigureAwait(false);
+        return await tunnelService.StartAsync(request);
     }
 
     public async Task DeactivateAsync(int port)
     {
         if (_gates.Remove(port, out var gate))
         {
-            await gate.DisposeAsync().ConfigureAwait(false);
+            await gate.DisposeAsync();
         }
     }
 }
