@@ -54,7 +54,7 @@ public sealed class GhsTests : IDisposable
     {
         var tries = "for a in '' '-u u:wrong-horse' '-u u:correct-horse -c jar' '-b jar' '-u u:bad-horse' '-u u:correct-horse'; do curl -s -o /dev/null -w '%{http_code} ' $a $url; done";
         Assert.StartsWith("0 401 401 200 200 401 429 stopped 0", Share($"PW=correct-horse ghs share {Origin()} --password-env PW --password-attempts 2", tries));
-        Assert.Contains("ghs_session", File.ReadAllText($"{_config}/jar"));
+        Assert.Contains("ghs_session", File.ReadAllText(_config + "/jar"));
     }
 
     [Fact]
@@ -120,7 +120,7 @@ public sealed class GhsTests : IDisposable
 
     private Process Start(string command)
     {
-        var environment = $"cd {_config}; export PATH={Stubs}:$PATH XDG_CONFIG_HOME={_config} GHOSTLY_SHARE_CLOUDFLARE_API_URL={_api}; ";
+        var environment = $"cd {_config}; export PATH={Stubs}:$PATH XDG_CONFIG_HOME=$PWD GHOSTLY_SHARE_CLOUDFLARE_API_URL={_api}; ";
         var info = new ProcessStartInfo("bash", ["-c", environment + command.Replace("ghs ", $"dotnet {AppContext.BaseDirectory}ghs.dll ")])
         {
             RedirectStandardInput = true,

@@ -30,7 +30,7 @@ public sealed class LocalAppScanner : ILocalAppScanner
                 title != "" ? WebUtility.HtmlDecode(title) : $"localhost:{url.Port}",
                 server != "" ? server : null);
         }
-        catch (Exception exception) when (exception is HttpRequestException or TaskCanceledException)
+        catch (Exception exception) when (exception is HttpRequestException or OperationCanceledException)
         {
             return null;
         }

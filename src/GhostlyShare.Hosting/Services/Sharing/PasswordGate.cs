@@ -30,7 +30,7 @@ public static class PasswordGate
             var password = authorization.StartsWith("Basic ")
                 ? Encoding.UTF8.GetString(Convert.FromBase64String(authorization[6..])).Split(':', 2)[^1]
                 : null;
-            if (session is not null && sessions.TryGetValue(session, out var expiresAt) && expiresAt > DateTimeOffset.UtcNow)
+            if (sessions.GetValueOrDefault(session ?? "") > DateTimeOffset.UtcNow)
             {
                 await next(context);
             }

@@ -24,7 +24,7 @@ public sealed class PublicLinkHealthMonitor(TimeSpan? interval = null) : IPublic
                 using var response = await _httpClient.GetAsync(request.PublicUrl, cancellationToken);
                 failure = (int)response.StatusCode < 500 ? null : $"HTTP {(int)response.StatusCode}";
             }
-            catch (Exception exception) when (exception is HttpRequestException or TaskCanceledException && !cancellationToken.IsCancellationRequested)
+            catch (Exception exception) when (!cancellationToken.IsCancellationRequested)
             {
                 failure = exception.Message;
             }
