@@ -50,9 +50,6 @@ class Api(http.server.BaseHTTPRequestHandler):
 
     do_GET = do_POST = do_PUT = do_DELETE = call
 
-    def log_message(self, *_):
-        pass
-
 
 server = http.server.ThreadingHTTPServer(("127.0.0.1", int(options["--port"][0])), Api)
 print("Listening on http://127.0.0.1:%d/client/v4/" % server.server_port, flush=True)

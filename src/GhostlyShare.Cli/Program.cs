@@ -1,7 +1,6 @@
 using GhostlyShare.Cli.Commands;
 using GhostlyShare.Cli.Services;
 using GhostlyShare.Core.Services.Discovery;
-using GhostlyShare.Core.Services.Tunnel;
 using GhostlyShare.Hosting.Services.CustomDomains;
 using GhostlyShare.Hosting.Services.Sharing;
 

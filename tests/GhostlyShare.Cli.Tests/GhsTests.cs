@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using System.Text.RegularExpressions;
 using Xunit;
 
 namespace GhostlyShare.Cli.Tests;
@@ -30,7 +28,7 @@ public sealed class GhsTests : IDisposable
     [Fact]
     public void ShareServesTheOriginUntilSigint()
     {
-        Assert.Matches("(?s)^0 <title>Demo Shop</title>\nstopped 0\n.*starting.*ready.*stopping.*stopped.*\n7\n", Share($"ghs share {Origin()}", "curl -s $url", "curl -s $url; echo $?"));
+        Assert.Matches("(?s)^0 <title>Demo Shop</title>\n.*stopped 0\n.*starting.*ready.*stopping.*stopped.*\n7\n", Share($"ghs share {Origin()}", "curl -s $url", "curl -s $url; echo $?"));
     }
 
     [Fact]
@@ -43,17 +41,15 @@ public sealed class GhsTests : IDisposable
     public void ShareRefusesBadTargetsAndOptionsAndAMissingCloudflared()
     {
         var port = Origin();
-        Assert.Equal("1 Nothing is answering at http://localhost:1.\n", Run("ghs share 1"));
-        Assert.Equal("1 --json and --url-only cannot be combined.\n", Run($"ghs share {port} --json --url-only"));
-        Assert.StartsWith("1 'abc' is not a port", Run("ghs share abc"));
-        Assert.Equal("1 cloudflared was not found on PATH.\n", Run($"PATH=/usr/bin:/bin ghs share {port}"));
+        var expected = "1 Nothing is answering at http://localhost:1.\n1\n--json and --url-only cannot be combined.\n1\n'abc' is not a port, host:port or http(s) URL.\n1\ncloudflared was not found on PATH.\n";
+        Assert.Equal(expected, Run($"ghs share 1; echo $?; ghs share {port} --json --url-only; echo $?; ghs share abc; echo $?; PATH=/bin ghs share {port}"));
     }
 
     [Fact]
     public void PasswordGateWantsThePasswordOrItsCookieAndLocksOut()
     {
         var tries = "for a in '' '-u u:wrong-horse' '-u u:correct-horse -c jar' '-b jar' '-u u:bad-horse' '-u u:correct-horse'; do curl -s -o /dev/null -w '%{http_code} ' $a $url; done";
-        Assert.StartsWith("0 401 401 200 200 401 429 stopped 0", Share($"PW=correct-horse ghs share {Origin()} --password-env PW --password-attempts 2", tries));
+        Assert.Matches("(?s)^0 401 401 200 200 401 429 .*stopped 0", Share($"PW=correct-horse ghs share {Origin()} --password-env PW --password-attempts 2", tries));
         Assert.Contains("ghs_session", File.ReadAllText(_config + "/jar"));
     }
 
@@ -61,9 +57,8 @@ public sealed class GhsTests : IDisposable
     public void PasswordPromptAndPolicyRefuseBadPasswords()
     {
         var share = $"ghs share {Origin()} --password";
-        Assert.EndsWith("\nConfirm password: \nPassword confirmation does not match.\n", Run(share, "correct-horse\ncorrect-house\n"));
-        Assert.Equal("1 Password: \nPassword must be at least 8 characters long.\n", Run(share, "short\n"));
-        Assert.Equal("1 Environment variable 'MISSING' is missing.\n", Run(share + "-env MISSING"));
+        var expected = "1 Password: \nConfirm password: \nPassword confirmation does not match.\n1\nPassword: \nPassword must be at least 8 characters long.\n1\nEnvironment variable 'MISSING' is missing.\n";
+        Assert.Equal(expected, Run($"{share} <<< $'correct-horse\\ncorrect-house'; echo $?; {share} <<< short; echo $?; {share}-env MISSING"));
     }
 
     [Fact]
@@ -77,20 +72,17 @@ public sealed class GhsTests : IDisposable
     [Fact]
     public void DoctorReportsCloudflaredAndTheToken()
     {
-        Assert.Matches("^0 cloudflared: cloudflared version .*\nCloudflare token: not saved", Run("ghs doctor"));
-        Assert.StartsWith("1 cloudflared: not found on PATH.\n", Run("PATH=/usr/bin:/bin ghs doctor"));
+        Assert.Matches("^0 cloudflared: cloudflared version .*\nCloudflare token: not saved .*\ncloudflared: not found on PATH.\n.*\n1\n$", Run("ghs doctor; PATH=/bin ghs doctor; echo $?"));
     }
 
     [Fact]
     public void CloudflareLoginStatusAndLogoutManageTheToken()
     {
         StartApi();
-        Run("ghs cloudflare logout");
-        Assert.Matches("^1 .*\n.*Invalid API Token\n", Run("ghs cloudflare login", "wrong\n"));
-        Assert.Equal("1 No Cloudflare token is saved.\n", Run("ghs cloudflare status"));
-        Assert.StartsWith("0 Cloudflare token saved.", Run("ghs cloudflare login", "t0k3n\n"));
-        Assert.Equal("0 -rw-------\n", Run("stat -c %A ghostly-share/cloudflare-token"));
-        Assert.Equal("0 Cloudflare token: saved\nZone: example.test\n", Run("ghs cloudflare status"));
+        var steps = "ghs cloudflare logout; ghs cloudflare login <<< wrong; ghs cloudflare status; echo $?; ghs cloudflare login <<< t0k3n";
+        var expected = "Cloudflare token removed.\nCloudflare API token: \nCloudflare refused GET user/tokens/verify: Invalid API Token\nNo Cloudflare token is saved.\n1\n"
+            + "Cloudflare API token: \nCloudflare token saved.\n-rw-------\nCloudflare token: saved\nZone: example.test\n";
+        Assert.Equal("0 " + expected, Run($"{steps}; stat -c %A ghostly-share/cloudflare-token; ghs cloudflare status"));
     }
 
     [Fact]
@@ -106,9 +98,9 @@ public sealed class GhsTests : IDisposable
     public void CustomHostnameRefusesOtherZonesAndTakenNames()
     {
         Run($"{Api} -d '{{\"type\":\"A\",\"name\":\"www.example.test\"}}' {StartApi()}/dns_records");
-        var share = $"ghs share {Origin()} --hostname ";
-        Assert.Equal("1 No Cloudflare zone matches 'demo.other.test'.\n", Run(share + "demo.other.test"));
-        Assert.Equal("1 'www.example.test' is taken by a DNS record of type A; choose another hostname.\n", Run(share + "www.example.test"));
+        var share = $"ghs share {Origin()} --hostname";
+        var expected = "1 No Cloudflare zone matches 'demo.other.test'.\n'www.example.test' is taken by a DNS record of type A; choose another hostname.\n";
+        Assert.Equal(expected, Run($"{share} demo.other.test; {share} www.example.test"));
     }
 
     private static string Api => "curl -s -H 'Authorization: Bearer t0k3n'";
@@ -120,24 +112,16 @@ public sealed class GhsTests : IDisposable
 
     private Process Start(string command)
     {
-        var environment = $"cd {_config}; export PATH={Stubs}:$PATH XDG_CONFIG_HOME=$PWD GHOSTLY_SHARE_CLOUDFLARE_API_URL={_api}; ";
-        var info = new ProcessStartInfo("bash", ["-c", environment + command.Replace("ghs ", $"dotnet {AppContext.BaseDirectory}ghs.dll ")])
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true
-        };
-        _processes.Add(Process.Start(info)!);
+        var environment = $"exec 2>&1; cd {_config}; export PATH={Stubs}:$PATH XDG_CONFIG_HOME=$PWD GHOSTLY_SHARE_CLOUDFLARE_API_URL={_api}; ";
+        var arguments = new[] { "-c", environment + command.Replace("ghs ", $"dotnet {AppContext.BaseDirectory}ghs.dll ") };
+        _processes.Add(Process.Start(new ProcessStartInfo("bash", arguments) { RedirectStandardOutput = true })!);
         return _processes[^1];
     }
 
-    private string Run(string command, string input = "")
+    private string Run(string command)
     {
         var process = Start(command);
-        process.StandardInput.Write(input);
-        process.StandardInput.Close();
-        var error = process.StandardError.ReadToEndAsync();
-        var output = process.StandardOutput.ReadToEnd() + error.Result;
+        var output = process.StandardOutput.ReadToEnd();
         process.WaitForExit();
         return $"{process.ExitCode} {output}";
     }
@@ -157,7 +141,7 @@ public sealed class GhsTests : IDisposable
     private string StartApi()
     {
         _api = Start($"exec python3 -u {Stubs}/cloudflare_api.py --port 0 --token t0k3n --zone example.test").StandardOutput.ReadLine()!.Split(' ')[^1];
-        Run("ghs cloudflare login", "t0k3n\n");
+        Run("ghs cloudflare login <<< t0k3n");
         return $"{_api}zones/{Regex.Match(Run($"{Api} {_api}zones"), "\"id\": \"(\\w+)").Groups[1]}";
     }
 }

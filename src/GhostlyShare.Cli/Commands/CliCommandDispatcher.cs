@@ -1,5 +1,4 @@
 using GhostlyShare.Cli.Parsing;
-using System.Diagnostics;
 using GhostlyShare.Cli.Exceptions;
 
 namespace GhostlyShare.Cli.Commands;

@@ -1,5 +1,4 @@
 using GhostlyShare.Cli.Parsing;
-using GhostlyShare.Core.Services.Tunnel;
 using GhostlyShare.Hosting.Interfaces.CustomDomains;
 
 namespace GhostlyShare.Cli.Commands;

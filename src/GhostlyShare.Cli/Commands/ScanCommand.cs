@@ -1,6 +1,5 @@
 using GhostlyShare.Cli.Parsing;
 using GhostlyShare.Cli.Services;
-using GhostlyShare.Core.Interfaces.Discovery;
 
 namespace GhostlyShare.Cli.Commands;
 

@@ -1,4 +1,3 @@
-using System.Text.RegularExpressions;
 using GhostlyShare.Cli.Exceptions;
 
 namespace GhostlyShare.Cli.Parsing;

@@ -1,5 +1,3 @@
-using GhostlyShare.Core.Models.Discovery;
-
 namespace GhostlyShare.Cli.Services;
 
 public sealed record LocalShareTarget(int Port, string OriginUrl, bool AllowInvalidOriginCertificate, string? Fingerprint, string AppName)

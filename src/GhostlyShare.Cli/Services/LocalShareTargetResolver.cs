@@ -1,5 +1,3 @@
-using GhostlyShare.Core.Interfaces.Discovery;
-
 namespace GhostlyShare.Cli.Services;
 
 public sealed class LocalShareTargetResolver(ILocalAppScanner scanner) : ILocalShareTargetResolver

@@ -1,5 +1,3 @@
-using System.Security.Cryptography;
-
 namespace GhostlyShare.Core.Models.Tunnel;
 
 public sealed record TunnelPasswordProtection(bool IsEnabled, int MaxAttempts, TimeSpan SessionDuration, byte[] Salt, byte[] Hash)

@@ -1,8 +1,4 @@
-using System.Net;
 using System.Net.NetworkInformation;
-using System.Text.RegularExpressions;
-using GhostlyShare.Core.Interfaces.Discovery;
-using GhostlyShare.Core.Models.Discovery;
 
 namespace GhostlyShare.Core.Services.Discovery;
 
@@ -16,7 +12,7 @@ public sealed class LocalAppScanner : ILocalAppScanner
         Timeout = TimeSpan.FromSeconds(2)
     };
 
-    public async Task<LocalApp?> ProbeAsync(Uri url, CancellationToken cancellationToken = default)
+    public async Task<LocalApp?> ProbeAsync(Uri url, CancellationToken cancellationToken)
     {
         try
         {
@@ -27,16 +23,16 @@ public sealed class LocalAppScanner : ILocalAppScanner
             return new LocalApp(
                 url.Port,
                 url.GetLeftPart(UriPartial.Authority),
-                title != "" ? WebUtility.HtmlDecode(title) : $"localhost:{url.Port}",
+                title != "" ? title : $"localhost:{url.Port}",
                 server != "" ? server : null);
         }
-        catch (Exception exception) when (exception is HttpRequestException or OperationCanceledException)
+        catch (Exception exception) when (exception is HttpRequestException or TaskCanceledException)
         {
             return null;
         }
     }
 
-    public async Task<IReadOnlyList<LocalApp>> ScanAsync(CancellationToken cancellationToken = default)
+    public async Task<IReadOnlyList<LocalApp>> ScanAsync(CancellationToken cancellationToken)
     {
         var ports = IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpListeners().Select(listener => listener.Port).Distinct().Order();
         var apps = await Task.WhenAll(ports.Select(port => ProbeAsync(new Uri($"http://localhost:{port}"), cancellationToken)));

@@ -1,6 +1,3 @@
-using System.Diagnostics;
-using GhostlyShare.Core.Interfaces.Tunnel;
-
 namespace GhostlyShare.Core.Services.Tunnel;
 
 public sealed class CloudflaredTunnelService : ITunnelService

@@ -1,5 +1,3 @@
-using GhostlyShare.Core.Interfaces.Tunnel;
-
 namespace GhostlyShare.Core.Services.Tunnel;
 
 public sealed class TunnelPasswordPolicy : ITunnelPasswordPolicy

@@ -1,6 +1,3 @@
-using System.Security.Cryptography;
-using GhostlyShare.Core.Interfaces.Tunnel;
-
 namespace GhostlyShare.Core.Services.Tunnel;
 
 public sealed class TunnelPasswordProtectionService : ITunnelPasswordProtectionService

@@ -1,8 +1,5 @@
-using System.Diagnostics;
-using System.Security.Cryptography;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using GhostlyShare.Core.Services.Tunnel;
 using GhostlyShare.Hosting.Interfaces.CustomDomains;
 using GhostlyShare.Hosting.Models.CustomDomains;
 using GhostlyShare.Hosting.Services.Sharing;

@@ -1,4 +1,3 @@
-using GhostlyShare.Core.Interfaces.Tunnel;
 using Microsoft.AspNetCore.Builder;
 
 namespace GhostlyShare.Hosting.Services.Sharing;
