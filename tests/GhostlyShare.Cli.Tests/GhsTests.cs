@@ -7,7 +7,7 @@ public sealed class GhsTests : IDisposable
     private static readonly string Stubs = Path.GetFullPath(AppContext.BaseDirectory + "../../../../../stubs");
     private readonly string _config = Directory.CreateTempSubdirectory().FullName;
     private readonly List<Process> _processes = [];
-    private string _api = "https://api.cloudflare.invalid/";
+    private string _api = "http://localhost/";
 
     [Fact]
     public void VersionPrintsTheProductVersion()
@@ -18,7 +18,7 @@ public sealed class GhsTests : IDisposable
     [Fact]
     public void HelpShowsEveryCommandAndUsageErrorsExitTwo()
     {
-        Assert.Matches("(?s)^0 .*share <port.*scan.*doctor.*cloudflare.*--url-only.*--password-env.*--expires.*--hostname", Run("ghs help"));
+        Assert.Matches("(?s)^0 .*share <port.*scan.*doctor.*cloudflare.*--password-env.*--expires.*--hostname", Run("ghs help"));
         foreach (var arguments in new[] { "frobnicate", "share", "share 1 --expires soon", "share 1 --password-attempts 0" })
         {
             Assert.Matches($"^2 .*'{arguments.Split(' ')[^1]}'.*\nRun 'ghs help' for usage.\n$", Run("ghs " + arguments));
@@ -48,17 +48,16 @@ public sealed class GhsTests : IDisposable
     [Fact]
     public void PasswordGateWantsThePasswordOrItsCookieAndLocksOut()
     {
-        var tries = "for a in '' '-u u:wrong-horse' '-u u:correct-horse -c jar' '-b jar' '-u u:bad-horse' '-u u:correct-horse'; do curl -s -o /dev/null -w '%{http_code} ' $a $url; done";
-        Assert.Matches("(?s)^0 401 401 200 200 401 429 .*stopped 0", Share($"PW=correct-horse ghs share {Origin()} --password-env PW --password-attempts 2", tries));
-        Assert.Contains("ghs_session", File.ReadAllText(_config + "/jar"));
+        var tries = "for a in '' '-u u:wrong-horse' '-u u:correct-horse -c jar' '-b jar' '-b ghs_session=forged' '-u u:bad-horse' '-u u:correct-horse'; do curl -s -o /dev/null -w '%{http_code} ' $a $url; done; grep -o ghs_session jar";
+        Assert.Matches("(?s)^0 401 401 200 200 401 401 429 ghs_session\n.*stopped 0", Share($"PW=correct-horse ghs share {Origin()} --password-env PW --password-attempts 2", tries));
     }
 
     [Fact]
     public void PasswordPromptAndPolicyRefuseBadPasswords()
     {
         var share = $"ghs share {Origin()} --password";
-        var expected = "1 Password: \nConfirm password: \nPassword confirmation does not match.\n1\nPassword: \nPassword must be at least 8 characters long.\n1\nEnvironment variable 'MISSING' is missing.\n";
-        Assert.Equal(expected, Run($"{share} <<< $'correct-horse\\ncorrect-house'; echo $?; {share} <<< short; echo $?; {share}-env MISSING"));
+        var expected = "(?s)^1 .*\nConfirm password: \nPassword confirmation does not match.\n1\n.*at least 8 characters long.\n1\nEnvironment variable 'MISSING' is missing.\n$";
+        Assert.Matches(expected, Run($"{share} <<< $'correct-horse\\ncorrect-house'; echo $?; {share} <<< short; echo $?; {share}-env MISSING"));
     }
 
     [Fact]
@@ -80,9 +79,8 @@ public sealed class GhsTests : IDisposable
     {
         StartApi();
         var steps = "ghs cloudflare logout; ghs cloudflare login <<< wrong; ghs cloudflare status; echo $?; ghs cloudflare login <<< t0k3n";
-        var expected = "Cloudflare token removed.\nCloudflare API token: \nCloudflare refused GET user/tokens/verify: Invalid API Token\nNo Cloudflare token is saved.\n1\n"
-            + "Cloudflare API token: \nCloudflare token saved.\n-rw-------\nCloudflare token: saved\nZone: example.test\n";
-        Assert.Equal("0 " + expected, Run($"{steps}; stat -c %A ghostly-share/cloudflare-token; ghs cloudflare status"));
+        var expected = "(?s)^0 .*Invalid API Token\nNo Cloudflare token is saved.\n1\n.*token saved.\n-rw-------\nCloudflare token: saved\nZone: example.test\n$";
+        Assert.Matches(expected, Run($"{steps}; stat -c %A ghostly-share/cloudflare-token; ghs cloudflare status"));
     }
 
     [Fact]

@@ -1,5 +1,5 @@
-using GhostlyShare.Cli.Parsing;
 using GhostlyShare.Cli.Exceptions;
+using GhostlyShare.Cli.Parsing;
 
 namespace GhostlyShare.Cli.Commands;
 

@@ -38,7 +38,7 @@ public sealed class CloudflareCommand(ICustomDomainProvider customDomainProvider
             }
             else
             {
-                output.WriteOutLine("Usage: ghs cloudflare login|status|logout (save, show or remove the API token)");
+                output.WriteOutLine("Usage: ghs cloudflare login|status|logout");
             }
 
             return 0;

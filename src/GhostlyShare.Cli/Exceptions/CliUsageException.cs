@@ -1,9 +1,3 @@
 namespace GhostlyShare.Cli.Exceptions;
 
-public sealed class CliUsageException : Exception
-{
-    public CliUsageException(string message)
-        : base(message)
-    {
-    }
-}
+public sealed class CliUsageException(string message) : Exception(message);

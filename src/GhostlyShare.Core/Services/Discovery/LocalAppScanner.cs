@@ -18,13 +18,9 @@ public sealed class LocalAppScanner : ILocalAppScanner
         {
             using var response = await _httpClient.GetAsync(url, cancellationToken);
             var page = await response.Content.ReadAsStringAsync(cancellationToken);
-            var title = Regex.Match(page, "<title[^>]*>([^<]*)", RegexOptions.IgnoreCase).Groups[1].Value.Trim();
-            var server = response.Headers.Server.ToString();
-            return new LocalApp(
-                url.Port,
-                url.GetLeftPart(UriPartial.Authority),
-                title != "" ? title : $"localhost:{url.Port}",
-                server != "" ? server : null);
+            var title = Regex.Match(page, "(?i)<title[^>]*>([^<]*)").Groups[1].Value.Trim();
+            var name = title != "" ? title : $"localhost:{url.Port}";
+            return new LocalApp(url.Port, url.GetLeftPart(UriPartial.Authority), name, $"{response.Headers.Server}");
         }
         catch (Exception exception) when (exception is HttpRequestException or TaskCanceledException)
         {

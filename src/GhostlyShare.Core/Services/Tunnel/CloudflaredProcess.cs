@@ -24,7 +24,7 @@ public static class CloudflaredProcess
 
     public static async Task<string> WaitForOutputAsync(Process process, string pattern, CancellationToken cancellationToken = default)
     {
-        var found = new TaskCompletionSource<string>(TaskCreationOptions.RunContinuationsAsynchronously);
+        var found = new TaskCompletionSource<string>();
         DataReceivedEventHandler onLine = (_, line) =>
         {
             if (line.Data is null)

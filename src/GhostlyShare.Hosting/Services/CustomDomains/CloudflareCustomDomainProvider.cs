@@ -107,6 +107,6 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
         using var response = await _httpClient.SendAsync(request, cancellationToken);
         var answer = JsonNode.Parse(await response.Content.ReadAsStringAsync(cancellationToken))!;
         var errors = answer["errors"]!.AsArray().Select(error => error!["message"]);
-        return (bool)answer["success"]! ? answer["result"]! : throw new InvalidOperationException($"Cloudflare refused {method} {path}: {string.Join("; ", errors)}");
+        return (bool)answer["success"]! ? answer["result"]! : throw new InvalidOperationException($"Cloudflare refused {path}: {string.Join("; ", errors)}");
     }
 }
