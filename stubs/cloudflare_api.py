@@ -1,6 +1,6 @@
 #!/usr/bin/env python3
-"""Stand-in for the Cloudflare API (client/v4): the calls ghs makes, on zones, DNS records and tunnels
-held in memory. python3 stubs/cloudflare_api.py --port P (0: any) --token T --zone NAME [--zone NAME]"""
+"""Stand-in for the Cloudflare API (client/v4): the calls ghs makes, on data held in memory.
+python3 stubs/cloudflare_api.py --port P (0: any) --token T --zone NAME [--zone NAME]"""
 import http.server, json, sys, urllib.parse, uuid
 
 options = {}
@@ -40,12 +40,12 @@ class Api(http.server.BaseHTTPRequestHandler):
                 return self.reply(records.pop(key))
             records[key] = dict(body, zone_id=zone, id=key)
             return self.reply(records[key])
-        if zone == account and kind == "cfd_tunnel" and self.command == "POST":
+        if zone == account and kind == "cfd_tunnel" and (self.command == "POST" or key in tunnels):
+            if self.command == "DELETE":
+                return self.reply({"id": key, "name": tunnels.pop(key)})
             key = str(uuid.uuid4())
             tunnels[key] = body["name"]
             return self.reply({"id": key})
-        if zone == account and kind == "cfd_tunnel" and self.command == "DELETE" and key in tunnels:
-            return self.reply({"id": key, "name": tunnels.pop(key)})
         self.reply(None, "No route", 404)
 
     do_GET = do_POST = do_PUT = do_DELETE = call

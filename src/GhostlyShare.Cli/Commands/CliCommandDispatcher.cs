@@ -34,8 +34,7 @@ public sealed class CliCommandDispatcher(
             ShareInvocation share => await shareCommand.RunAsync(share, cancellationToken),
             ScanInvocation scan => await scanCommand.RunAsync(scan, cancellationToken),
             DoctorInvocation doctor => await doctorCommand.RunAsync(doctor, cancellationToken),
-            CloudflareInvocation cloudflare => await cloudflareCommand.RunAsync(cloudflare, cancellationToken),
-            _ => throw new UnreachableException()
+            _ => await cloudflareCommand.RunAsync((CloudflareInvocation)invocation, cancellationToken)
         };
     }
 }

@@ -12,10 +12,8 @@ public sealed class CloudflareCommand(ICustomDomainProvider customDomainProvider
         {
             if (invocation.Command == Parsing.CloudflareCommand.Login)
             {
-                var token = (await secretReader.ReadSecretAsync("Cloudflare API token: ", cancellationToken))?.Trim();
-                await customDomainProvider.SaveCredentialAsync(
-                    string.IsNullOrEmpty(token) ? throw new InvalidOperationException("No token was entered.") : token,
-                    cancellationToken);
+                var token = await secretReader.ReadSecretAsync("Cloudflare API token: ", cancellationToken);
+                await customDomainProvider.SaveCredentialAsync(token?.Trim() ?? "", cancellationToken);
                 output.WriteOutLine("Cloudflare token saved.");
             }
             else if (invocation.Command == Parsing.CloudflareCommand.Status)

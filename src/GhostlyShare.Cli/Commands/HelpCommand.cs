@@ -7,12 +7,12 @@ public sealed class HelpCommand(IConsoleOutput output) : IHelpCommand
     public int Run(HelpInvocation invocation)
     {
         output.WriteOutLine("""
-            Usage: ghs share <port|host:port|url> [options]   share a local app until Ctrl+C
+            Usage: ghs share <port|host:port|url> [options]  (until Ctrl+C)
                    ghs scan [--json] | doctor | version | help
-                   ghs cloudflare [login|status|logout]       the token for --hostname
+                   ghs cloudflare [login|status|logout]
             Share options: --json | --url-only, --password | --password-env NAME,
               --password-attempts N (5), --password-session-minutes N (60),
-              --expires 90s|30m|2h|1d, --hostname HOST (of your Cloudflare zone)
+              --expires 90s|30m|2h|1d, --hostname HOST
             """);
         return 0;
     }

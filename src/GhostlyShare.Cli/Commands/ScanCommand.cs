@@ -21,7 +21,7 @@ public sealed class ScanCommand(ILocalAppScanner scanner, IJsonLineWriter jsonLi
             }
             else
             {
-                output.WriteOutLine($"{app.Port,-6} {app.Url,-28} {app.Name}");
+                output.WriteOutLine($"{app.Port}  {app.Url}  {app.Name}");
             }
         }
 

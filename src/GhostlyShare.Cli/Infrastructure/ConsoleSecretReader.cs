@@ -1,5 +1,3 @@
-using System.Text;
-
 namespace GhostlyShare.Cli.Infrastructure;
 
 public sealed class ConsoleSecretReader(IConsoleKeyReader keyReader, IConsoleOutput output) : ISecretReader

@@ -49,10 +49,7 @@ public sealed class CliParser : ICliParser
         ? count
         : throw new CliUsageException($"{option} needs a whole number of at least 1, not '{value}'.");
 
-    private static TimeSpan ParseDuration(string value)
-    {
-        return Regex.IsMatch(value, "^[1-9][0-9]{0,5}[smhd]$")
-            ? TimeSpan.FromSeconds(long.Parse(value[..^1]) * new[] { 1, 60, 3600, 86400 }["smhd".IndexOf(value[^1])])
-            : throw new CliUsageException($"--expires needs a duration such as 90s, 30m, 2h or 1d, not '{value}'.");
-    }
+    private static TimeSpan ParseDuration(string value) => Regex.IsMatch(value, "^[1-9][0-9]{0,5}[smhd]$")
+        ? TimeSpan.FromSeconds(long.Parse(value[..^1]) * new[] { 1, 60, 3600, 86400 }["smhd".IndexOf(value[^1])])
+        : throw new CliUsageException($"--expires needs a duration such as 90s, 30m, 2h or 1d, not '{value}'.");
 }

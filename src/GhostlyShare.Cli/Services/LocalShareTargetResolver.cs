@@ -7,7 +7,7 @@ public sealed class LocalShareTargetResolver(ILocalAppScanner scanner) : ILocalS
         var url = int.TryParse(target, out _) ? $"http://localhost:{target}"
             : target.Contains("://") ? target
             : target.Contains(':') ? $"http://{target}"
-            : string.Empty;
+            : "";
         if (!Uri.TryCreate(url, UriKind.Absolute, out var uri) || uri.Scheme is not ("http" or "https") || uri.Port < 1)
         {
             throw new ArgumentException($"'{target}' is not a port, host:port or http(s) URL.");

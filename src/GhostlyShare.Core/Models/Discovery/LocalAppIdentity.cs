@@ -1,5 +1,3 @@
-using System.Text;
-
 namespace GhostlyShare.Core.Models.Discovery;
 
 public static class LocalAppIdentity

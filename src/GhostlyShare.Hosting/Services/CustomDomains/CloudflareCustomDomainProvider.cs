@@ -3,7 +3,6 @@ using System.Text.Json.Nodes;
 using GhostlyShare.Hosting.Interfaces.CustomDomains;
 using GhostlyShare.Hosting.Models.CustomDomains;
 using GhostlyShare.Hosting.Services.Sharing;
-using Microsoft.AspNetCore.Builder;
 
 namespace GhostlyShare.Hosting.Services.CustomDomains;
 
@@ -39,10 +38,7 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
         return Task.CompletedTask;
     }
 
-    public async Task<IReadOnlyList<CustomDomainZone>> GetZonesAsync(CancellationToken cancellationToken)
-    {
-        return (await SendAsync("GET", "zones", null, cancellationToken)).AsArray().Select(zone => new CustomDomainZone($"{zone!["id"]}", $"{zone["name"]}", $"{zone["account"]!["id"]}")).ToList();
-    }
+    public async Task<IReadOnlyList<CustomDomainZone>> GetZonesAsync(CancellationToken cancellationToken) => (await SendAsync("GET", "zones", null, cancellationToken)).AsArray().Select(zone => new CustomDomainZone($"{zone!["id"]}", $"{zone["name"]}", $"{zone["account"]!["id"]}")).ToList();
 
     public async Task<CustomDomainHostnameCheck> CheckHostnameAsync(CustomDomainZone zone, string hostnameLabel, CancellationToken cancellationToken)
     {
@@ -51,10 +47,8 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
         var status = record is null ? CustomDomainHostnameCheckStatus.Available
             : $"{record["type"]}" == "CNAME" && $"{record["content"]}".EndsWith(".cfargotunnel.com") ? CustomDomainHostnameCheckStatus.AlreadyExists
             : CustomDomainHostnameCheckStatus.Taken;
-        var message = status == CustomDomainHostnameCheckStatus.Taken
-            ? $"'{fullHostname}' is taken by a DNS record of type {record!["type"]}; choose another hostname."
-            : null;
-        return new CustomDomainHostnameCheck(status, hostnameLabel, fullHostname, message);
+        var message = $"'{fullHostname}' already has a DNS record of type {record?["type"]}.";
+        return new CustomDomainHostnameCheck(status, hostnameLabel, fullHostname, status == CustomDomainHostnameCheckStatus.Taken ? message : null);
     }
 
     public async Task<TunnelResult> PublishAsync(CustomDomainPublishSelection selection, CancellationToken cancellationToken)

@@ -1,6 +1,4 @@
 using System.Collections.Concurrent;
-using System.Text;
-using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
@@ -25,7 +23,7 @@ public static class PasswordGate
         gate.Use(async (context, next) =>
         {
             var session = context.Request.Cookies["ghs_session"];
-            var authorization = context.Request.Headers.Authorization.ToString();
+            var authorization = $"{context.Request.Headers.Authorization}";
             var password = authorization.StartsWith("Basic ")
                 ? Encoding.UTF8.GetString(Convert.FromBase64String(authorization[6..])).Split(':', 2)[^1]
                 : null;
@@ -52,7 +50,7 @@ public static class PasswordGate
                 }
 
                 context.Response.StatusCode = 401;
-                context.Response.Headers.WWWAuthenticate = "Basic realm=\"Ghostly Share\"";
+                context.Response.Headers.WWWAuthenticate = "Basic realm=\"ghs\"";
             }
         });
         var clientConfig = new HttpClientConfig { DangerousAcceptAnyServerCertificate = request.AllowInvalidOriginCertificate };

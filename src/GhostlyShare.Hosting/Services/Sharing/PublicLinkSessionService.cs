@@ -1,5 +1,3 @@
-using Microsoft.AspNetCore.Builder;
-
 namespace GhostlyShare.Hosting.Services.Sharing;
 
 public sealed class PublicLinkSessionService(ITunnelService tunnelService) : IPublicLinkSessionService
