@@ -17,7 +17,6 @@ public sealed class PublicLinkHealthMonitor(TimeSpan? interval = null) : IPublic
         var failures = 0;
         while (!answeredHealthy || failures < 3)
         {
-            await Task.Delay(interval ?? TimeSpan.FromSeconds(10), cancellationToken);
             string? failure;
             try
             {
@@ -35,6 +34,8 @@ public sealed class PublicLinkHealthMonitor(TimeSpan? interval = null) : IPublic
             {
                 request.PublicLinkUnavailable(request.PublicUrl, failure!);
             }
+
+            await Task.Delay(interval ?? TimeSpan.FromSeconds(10), cancellationToken);
         }
     }
 }
