@@ -125,7 +125,7 @@ public sealed class GhsTests : IDisposable
 
     private string Share(string command, string whileShared, string afterwards = "")
     {
-        return Run($"set -m; {command} --json > share & while kill -0 %1 && ! grep -q ready share; do sleep 0.2; done; url=$(grep -o 'http://127[^\"]*' share); "
+        return Run($"set -m; {command} --json > share & while kill -0 %1 && ! grep -qs ready share; do sleep 0.2; done; url=$(grep -o 'http://127[^\"]*' share); "
             + $"{whileShared}; kill -INT %1; wait %1; echo stopped $?; cat share; {afterwards}");
     }
 
