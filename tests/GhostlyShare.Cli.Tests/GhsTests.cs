@@ -63,7 +63,7 @@ public sealed class GhsTests : IDisposable
     [Fact]
     public void ScanListsTheLocalAppsWithTheirTitles()
     {
-        var scan = "unshare -n bash -c 'ip link set lo up; python3 -m http.server 8123 &>/dev/null & sleep 1; ghs scan --json; kill %1'";
+        var scan = "unshare -n bash -c 'ip link set lo up; python3 -m http.server 8123 &>/dev/null & sleep 2; ghs scan --json; kill %1'";
         Assert.Equal("0 {\"port\":8123,\"url\":\"http://localhost:8123\",\"name\":\"Demo Shop\"}\n", Run(scan));
     }
 
