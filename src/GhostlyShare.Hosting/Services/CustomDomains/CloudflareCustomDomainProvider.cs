@@ -15,8 +15,8 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
         BaseAddress = new(Environment.GetEnvironmentVariable("GHOSTLY_SHARE_CLOUDFLARE_API_URL") ?? "https://api.cloudflare.com/client/v4/")
     };
     private readonly List<string> _createdPaths = [];
-    private Process? _process;
-    private WebApplication? _gate;
+    private readonly List<Process> _processes = [];
+    private readonly List<WebApplication> _gates = [];
     private JsonNode? _existingRecord;
 
     public Task<bool> HasSavedCredentialAsync(CancellationToken cancellationToken) => Task.FromResult(File.Exists(_tokenPath));
@@ -56,8 +56,8 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
         TunnelRequest request = selection.Request;
         if (request.PasswordProtection.IsEnabled)
         {
-            _gate = await PasswordGate.StartAsync(request);
-            request = request with { OriginUrl = _gate.Urls.First() };
+            _gates.Add(await PasswordGate.StartAsync(request));
+            request = request with { OriginUrl = _gates[^1].Urls.First() };
         }
 
         var tunnels = $"accounts/{selection.Zone.AccountId}/cfd_tunnel";
@@ -67,8 +67,8 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
         _createdPaths.Add($"{tunnels}/{tunnelId}");
 
         var token = JsonSerializer.SerializeToUtf8Bytes(new { a = selection.Zone.AccountId, t = tunnelId, s = secret });
-        _process = CloudflaredProcess.StartTunnel(request, "run", "--token", Convert.ToBase64String(token));
-        await CloudflaredProcess.WaitForOutputAsync(_process, "Registered tunnel connection", cancellationToken);
+        _processes.Add(CloudflaredProcess.StartTunnel(request, "run", "--token", Convert.ToBase64String(token)));
+        await CloudflaredProcess.WaitForOutputAsync(_processes[^1], "Registered tunnel connection", cancellationToken);
 
         var records = $"zones/{selection.Zone.Id}/dns_records";
         var body = new { type = "CNAME", name = selection.FullHostname, content = $"{tunnelId}.cfargotunnel.com", proxied = true };
@@ -81,15 +81,15 @@ public sealed class CloudflareCustomDomainProvider : ICustomDomainProvider, ICus
 
     public async Task CleanupAllAsync(CancellationToken cancellationToken)
     {
-        _process?.Kill(true);
+        _processes.ForEach(process => process.Kill(true));
         foreach (var path in _createdPaths)
         {
             await SendAsync("DELETE", path, null, cancellationToken);
         }
 
-        if (_gate is not null)
+        foreach (var gate in _gates)
         {
-            await _gate.DisposeAsync();
+            await gate.DisposeAsync();
         }
     }
 
