@@ -583,9 +583,7 @@ public sealed class ShareCommand : IShareCommand
 
     private static string GetFriendlyError(Exception exception)
     {
-        return exception is ArgumentException argumentException && !string.IsNullOrWhiteSpace(argumentException.Message)
-            ? argumentException.Message
-            : exception.Message;
+        return exception.Message;
     }
 
     private enum ShareStopReason
